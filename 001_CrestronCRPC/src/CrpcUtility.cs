@@ -1,0 +1,62 @@
+/*
+ * Helpers shared by the command handlers: reading an optional string parameter, resolving a
+ * registered object or raising an InvalidParams error, describing an object for a listing, and
+ * finding an event's argument type.
+ */
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Crestron.CRPC.Common;
+
+namespace Crestron.CRPC
+{
+	public static class CrpcUtility
+	{
+		/// <summary>
+		/// Returns false with an empty string when the dictionary is null or lacks the key; a value
+		/// that is present is cast to string, so a non-string value throws InvalidCastException.
+		/// </summary>
+		public static bool GetStringParameter(Dictionary<string, object> dict, string paramName, out string paramValue)
+		{
+			if (dict != null) {
+				object o;
+				if (dict.TryGetValue(paramName, out o)) {
+					paramValue = (string)o;
+					return true;
+				}
+			}
+			paramValue = String.Empty;
+			return false;
+		}
+
+		public static ICrpcObject GetProxyObject(CrpcService svc, string objectName)
+		{
+			ICrpcObject targetObject = svc.GetProxy(objectName);
+			if (null == targetObject) {
+				throw new CrpcJsonException(JsonRpcErrors.InvalidParams, string.Format("The requested object {0} was not found", objectName));
+			} 
+			return targetObject;
+		}
+
+		public static Dictionary<string, object> BuildGetObjectsDictionary(ICrpcObject objentry)
+		{
+			Dictionary<string, object> o = new Dictionary<string, object>(5);
+			o.Add("@category", objentry.Categories);
+			o["name"] = objentry.Instance.GetType().Name;
+			o["instanceName"] = objentry.Name;
+			o["interfaces"] = objentry.Interfaces;
+			o["uuid"] = objentry.Id;
+			return o;
+		}
+
+		public static Type GetEventArgsType(EventInfo eventType)
+		{
+			Type t1 = eventType.EventHandlerType;
+			MethodInfo mi = t1.GetMethod("Invoke");
+			ParameterInfo[] parameterInfoArray = mi.GetParameters();
+			// Index 1 is the second parameter of the delegate's Invoke signature, e.g. FooArgs for
+			// EventHandler<FooArgs>, so the delegate must take at least two parameters.
+			return parameterInfoArray[1].ParameterType;
+		}
+	}
+}

@@ -1,0 +1,34 @@
+/*
+ * Converts an incoming parameter value, which must be a boxed double, to a float. Null and values
+ * outside float's range throw an invalid-params error naming the parameter.
+ */
+namespace Crestron.CRPC
+{
+    class ParameterCasterSingle : ParameterCasterBase
+    {
+        public ParameterCasterSingle(string name, int ix)
+            : base(name, ix)
+        {
+        }
+
+        public override object PerformCast(object src)
+        {
+            if (src == null)
+                throw new CrpcJsonException((int)JsonError.CODE_INVALID_PARAMS, string.Format("The value for parameter {0} is null", ParameterName), null);
+
+            // This is an unboxing cast, so it succeeds only when src is a boxed double.
+            double srcDouble = (double)src;
+            // A value such as 1e39, above float.MaxValue (about 3.4e38), fails this check. NaN
+            // fails it too, because every comparison with NaN is false.
+            if (srcDouble >= float.MinValue && srcDouble <= float.MaxValue)
+            {
+                // In-range values are rounded to the nearest float, so 0.1 becomes about
+                // 0.100000001.
+                float val = (float)srcDouble;
+                return val;
+            }
+
+            throw new CrpcJsonException((int)JsonError.CODE_INVALID_PARAMS, string.Format("The parameter value for {0} is out of range", ParameterName), null);
+        }
+    }
+}
