@@ -20,7 +20,7 @@ namespace Crestron.CRPC
 
 		public override object PerformCast(object src)
 		{
-			if (src == null) throw new CrpcJsonException(JsonRpcErrors.InvalidParams, string.Format("The value for parameter {0} is null", base.ParameterName));
+			if (src == null) throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, string.Format("The value for parameter {0} is null", base.ParameterName));
 			// Unboxing requires src to be a boxed long; any other boxed type, such as a double,
 			// throws InvalidCastException here rather than a JSON-RPC error.
 			long l = (long)src;
@@ -30,7 +30,7 @@ namespace Crestron.CRPC
 				ushort u = (ushort)l;
 				return u;
 			}
-			throw new CrpcJsonException(JsonRpcErrors.InvalidParams, string.Format("The parameter value for {0} is out of range", base.ParameterName));
+			throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, string.Format("The parameter value for {0} is out of range", base.ParameterName));
 		}
 	}
 
@@ -47,14 +47,14 @@ namespace Crestron.CRPC
 
 		public override object PerformCast(object src)
 		{
-			if (src == null) throw new CrpcJsonException(JsonRpcErrors.InvalidParams, string.Format("The value for parameter {0} is null", base.ParameterName));
+			if (src == null) throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, string.Format("The value for parameter {0} is null", base.ParameterName));
 			long l = (long)src;
 			// Example: 3000000000 exceeds int.MaxValue and is rejected.
 			if ((l >= int.MinValue) && (l <= int.MaxValue)) {
 				int i = (int)l;
 				return i;
 			}
-			throw new CrpcJsonException(JsonRpcErrors.InvalidParams, string.Format("The parameter value for {0} is out of range", base.ParameterName));
+			throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, string.Format("The parameter value for {0} is out of range", base.ParameterName));
 		}
 	}
 }

@@ -56,24 +56,24 @@ namespace Crestron.CRPC
 			}
 
 			if (string.IsNullOrEmpty(_ver))
-				throw new CrpcJsonException(JsonRpcErrors.InvalidParams, "The ver parameter is required for Crpc.Register");
+				throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, "The ver parameter is required for Crpc.Register");
 
 			// The version must equal the server's string exactly; for example, a client sending
 			// 1.0 to a server reporting 1.0.0 is rejected.
 			if (_ver != _crpcService.Version)
-				throw new CrpcJsonException(JsonRpcErrors.InvalidParams, string.Format("Client protocol version {0} does not match the server {1}", _ver, _crpcService.Version));
+				throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, string.Format("Client protocol version {0} does not match the server {1}", _ver, _crpcService.Version));
 
 			if (string.IsNullOrEmpty(_name))
-				throw new CrpcJsonException(JsonRpcErrors.InvalidParams, "The name parameter is required for Crpc.Register");
+				throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, "The name parameter is required for Crpc.Register");
 
 			if (string.IsNullOrEmpty(_uuid))
-				throw new CrpcJsonException(JsonRpcErrors.InvalidParams, "The uuid parameter is required for Crpc.Register");
+				throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, "The uuid parameter is required for Crpc.Register");
 
 			// Encoding is optional, but the reply always reports UTF-8 whatever the client sent.
 			if (string.IsNullOrEmpty(_encoding)) _encoding = "UTF-8";
 
 			if (_maxPacket <= 0)
-				throw new CrpcJsonException(JsonRpcErrors.InvalidParams, "The maxPacketSize parameter is out-of-range");
+				throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, "The maxPacketSize parameter is out-of-range");
 		}
 
 		public JSONRPCResponse Execute()

@@ -45,15 +45,15 @@ namespace Crestron.CRPC
 
         public void CheckParameters()
         {
-            if (CrpcUtility.GetStringParameter(_jsonMethod.parameters, Parameters.Event, out _evParam))
+            if (CrpcUtility.GetStringParameter(_jsonMethod.parameters, CrpcConstants.JSONRPC.CrpcRegisterEvent.JSONRPC_REGISTEREVENT_PARAM_EVENT, out _evParam))
             {
                 // The handle is optional here as well. Its presence is not checked, so when it is
                 // missing the service receives whatever GetStringParameter produced.
-                CrpcUtility.GetStringParameter(_jsonMethod.parameters, Parameters.EventHandle, out _handle);
+                CrpcUtility.GetStringParameter(_jsonMethod.parameters, CrpcConstants.JSONRPC.CrpcRegisterEvent.JSONRPC_REGISTEREVENT_PARAM_HANDLE, out _handle);
             }
             else
             {
-                throw new CrpcJsonException(JSONRPCError.InvalidParams, "The ev parameter is required for DeregisterEvent");
+                throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, "The ev parameter is required for DeregisterEvent");
             }
         }
 

@@ -39,7 +39,7 @@ namespace Crestron.CRPC
 			// A method name unknown to the object becomes a MethodNotFound error, distinct from
 			// the InvalidParams errors raised later.
 			if (!_targetObject.Methods.TryGetValue(_methodName, out _methodInfo)) {
-				throw new CrpcJsonException(JsonRpcErrors.MethodNotFound, string.Format("The method {0}.{1} was not found.", _objectName, _methodName));
+				throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.METHOD_NOT_FOUND, string.Format("The method {0}.{1} was not found.", _objectName, _methodName));
 			}
 		}
 
@@ -70,13 +70,13 @@ namespace Crestron.CRPC
 					result = _methodInfo.Invoke(_targetObject.Instance, new object[0]);
 				}
 			} catch (ArgumentException ex) {
-				throw new CrpcJsonException(JsonRpcErrors.InvalidParams, ex.ToString());
+				throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, ex.ToString());
 			} catch (MissingMethodException mmex) {
-				throw new CrpcJsonException(JsonRpcErrors.InvalidParams, mmex.ToString());
+				throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, mmex.ToString());
 			} catch (AmbiguousMatchException ambiguous) {
-				throw new CrpcJsonException(JsonRpcErrors.InvalidParams, ambiguous.ToString());
+				throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, ambiguous.ToString());
 			} catch (InvalidOperationException ex) {
-				throw new CrpcJsonException(JsonRpcErrors.InvalidParams, ex.ToString());
+				throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, ex.ToString());
 			}
 
 			jsonResponse = new JSONRPCResponse(result, null, _jsonMethod.id);
@@ -98,7 +98,7 @@ namespace Crestron.CRPC
 					if ((pInfo.Attributes & (ParameterAttributes.HasDefault | ParameterAttributes.Optional)) == (ParameterAttributes.HasDefault | ParameterAttributes.Optional)) {
 						resolvedParams.Add(pInfo.DefaultValue);
 					} else {
-						throw new CrpcJsonException(JsonRpcErrors.InvalidParams, string.Format("The required parameter {0} was not provided", pInfo.Name));
+						throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, string.Format("The required parameter {0} was not provided", pInfo.Name));
 					}
 				}
 			}

@@ -30,24 +30,24 @@ namespace Crestron.CRPC
                 string methodName = methodNames[1];
 
                 // Check service methods
-                if (objectName == Constants.CrpcServiceName)
+                if (objectName == CrpcConstants.CrpcServiceConstants.CRPC_RESERVED_OBJECT_NAME)
                 {
                     switch (methodName)
                     {
-                        case Methods.Register:
+                        case CrpcConstants.JSONRPC.Register.JSONRPC_REGISTER:
                             return new CrpcCommandRegister(service, jsonMethod);                            
-                        case Methods.GetObjects:
+                        case CrpcConstants.JSONRPC.GetObjects.JSONRPC_GETOBJECTS:
 							return new CrpcCommandGetObjects(service, jsonMethod, trans);
-                        case Methods.GetMembers:
+                        case CrpcConstants.JSONRPC.GetMembers.JSONRPC_GETMEMBERS:
                             return new CrpcCommandGetMembers(service, jsonMethod);
-                        case Methods.RegisterEvent:
+                        case CrpcConstants.JSONRPC.CrpcRegisterEvent.JSONRPC_REGISTEREVENT:
                             return new CrpcCommandRegisterCrpcEvent(service, jsonMethod, trans);
-                        case Methods.DeregisterEvent:
+                        case CrpcConstants.JSONRPC.CrpcDeregisterEvent.JSONRPC_DEREGISTEREVENT:
                             return new CrpcCommandDeregisterCrpcEvent(service, jsonMethod, trans);
                         default:
                             // Method not found
-                            throw new CrpcJsonException(JSONRPCError.MethodNotFound, 
-                                string.Format("The reserved object {0} does not implement the {1} method", Constants.CrpcServiceName, methodName));                            
+                            throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.METHOD_NOT_FOUND, 
+                                string.Format("The reserved object {0} does not implement the {1} method", CrpcConstants.CrpcServiceConstants.CRPC_RESERVED_OBJECT_NAME, methodName));                            
                     }
                 }
 
@@ -55,19 +55,19 @@ namespace Crestron.CRPC
                 // method call on the object.
                 switch (methodName)
                 {
-                    case Methods.RegisterEvent:
+                    case CrpcConstants.JSONRPC.CrpcRegisterEvent.JSONRPC_REGISTEREVENT:
                         return new CrpcCommandRegisterEvent(service, jsonMethod, trans, objectName);
-                    case Methods.DeregisterEvent:
+                    case CrpcConstants.JSONRPC.CrpcDeregisterEvent.JSONRPC_DEREGISTEREVENT:
                         return new CrpcCommandDeregisterEvent(service, jsonMethod, trans, objectName);
-                    case Methods.GetProperty:
+                    case CrpcConstants.JSONRPC.Property.JSONRPC_PROPERTY_GET:
                         return new CrpcCommandGetProperty(service, jsonMethod, objectName);
-                    case Methods.SetProperty:
+                    case CrpcConstants.JSONRPC.Property.JSONRPC_PROPERTY_SET:
                         return new CrpcCommandSetProperty(service, jsonMethod, objectName);
                     default:
 						return new CrpcCommandExecuteMethod(service, jsonMethod, objectName, methodName);
                 }
             }            
-            throw new CrpcJsonException(JSONRPCError.InvalidRequest, 
+            throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_REQUEST, 
                 string.Format("The request {0} is not in the Object.Method format", jsonMethod.method)); // method not in the proper format
         }
     }

@@ -45,21 +45,21 @@ namespace Crestron.CRPC
 
         public void CheckParameters()
         {
-            if (CrpcUtility.GetStringParameter(_jsonMethod.parameters, Parameters.Event, out _evParam))
+            if (CrpcUtility.GetStringParameter(_jsonMethod.parameters, CrpcConstants.JSONRPC.CrpcRegisterEvent.JSONRPC_REGISTEREVENT_PARAM_EVENT, out _evParam))
             {
 				// check if we are supporting this event
 				// no need to go any further if we can't find it
-				if (_evParam != CrpcDirectory.EventDirectoryChanged)
+				if (_evParam != CrpcConstants.CrpcServiceConstants.CRPC_EVENT_OBJECTDIRCHANGED)
 				{
-					throw new CrpcJsonException(JSONRPCError.InvalidParams, string.Format("Unknown event {0} for Crpc.RegisterEvent", _evParam));
+					throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, string.Format("Unknown event {0} for Crpc.RegisterEvent", _evParam));
 				}
 
                 // handle is optional
-                CrpcUtility.GetStringParameter(_jsonMethod.parameters, Parameters.EventHandle, out _handle);                
+                CrpcUtility.GetStringParameter(_jsonMethod.parameters, CrpcConstants.JSONRPC.CrpcRegisterEvent.JSONRPC_REGISTEREVENT_PARAM_HANDLE, out _handle);                
             }
             else
             {
-                throw new CrpcJsonException(JSONRPCError.InvalidParams, "The ev parameter is required for RegisterEvent");
+                throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, "The ev parameter is required for RegisterEvent");
             }
         }
 
@@ -68,7 +68,7 @@ namespace Crestron.CRPC
         {
             // This repeats the check made in CheckParameters, so after a successful call to it
             // this test always holds.
-            if (_evParam == CrpcDirectory.EventDirectoryChanged)
+            if (_evParam == CrpcConstants.CrpcServiceConstants.CRPC_EVENT_OBJECTDIRCHANGED)
             {
                 // Subscriptions to the service object are stored under this fixed name and not
                 // under a name taken from the request.

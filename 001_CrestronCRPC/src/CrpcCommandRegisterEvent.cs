@@ -49,14 +49,14 @@ namespace Crestron.CRPC
 
         public void CheckParameters()
         {
-            if (CrpcUtility.GetStringParameter(_jsonMethod.parameters, Parameters.Event, out _evParam))
+            if (CrpcUtility.GetStringParameter(_jsonMethod.parameters, CrpcConstants.JSONRPC.CrpcRegisterEvent.JSONRPC_REGISTEREVENT_PARAM_EVENT, out _evParam))
             {
                 // handle is optional
-                CrpcUtility.GetStringParameter(_jsonMethod.parameters, Parameters.EventHandle, out _handle);                
+                CrpcUtility.GetStringParameter(_jsonMethod.parameters, CrpcConstants.JSONRPC.CrpcRegisterEvent.JSONRPC_REGISTEREVENT_PARAM_HANDLE, out _handle);                
             }
             else
             {
-                throw new CrpcJsonException(JSONRPCError.InvalidParams, "The ev parameter is required for RegisterEvent");
+                throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, "The ev parameter is required for RegisterEvent");
             }
         }
 

@@ -76,12 +76,12 @@ namespace Crestron.CRPC
         {
             // The return value is ignored, because an absent propName is caught by the
             // IsNullOrEmpty test below.
-            CrpcUtility.GetStringParameter(_jsonMethod.parameters, Parameters.PropertyName, out _propertyName);
+            CrpcUtility.GetStringParameter(_jsonMethod.parameters, CrpcConstants.JSONRPC.Property.JSONRPC_PROPERTY_NAME, out _propertyName);
             // propValue only has to be present as a key. A JSON null value passes this test and is
             // passed on as null.
-            if (string.IsNullOrEmpty(_propertyName) || !_jsonMethod.parameters.TryGetValue(Parameters.PropertyValue, out _propertyValue))
+            if (string.IsNullOrEmpty(_propertyName) || !_jsonMethod.parameters.TryGetValue(CrpcConstants.JSONRPC.Property.JSONRPC_PROPERTY_VALUE, out _propertyValue))
             {
-                throw new CrpcJsonException(JSONRPCError.InvalidParams, "The propName and propValue parameters are required for SetProperty");
+                throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, "The propName and propValue parameters are required for SetProperty");
             }
 
             // Get target object - check is done in the service

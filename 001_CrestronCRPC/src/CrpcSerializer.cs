@@ -81,20 +81,20 @@ namespace Crestron.CRPC
             }
             catch (JsonReaderException ex)
             {
-                throw new CrpcJsonException(JSONRPCError.ParseError, string.Format("JsonReaderException: {0}", ex.Message));
+                throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.PARSE_ERROR, string.Format("JsonReaderException: {0}", ex.Message));
             }
             catch (JsonSerializationException ex)
             {
-                throw new CrpcJsonException(JSONRPCError.ParseError, string.Format("JsonSerializationException: {0}", ex.Message));                
+                throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.PARSE_ERROR, string.Format("JsonSerializationException: {0}", ex.Message));                
             }
         }
 
         public static void ValidateRequest(JSONRPCMethod request)
         {
 			// Ids of 0 and below are refused, so 1 is the smallest accepted id.
-			if (request.id < 1) throw new CrpcJsonException(JSONRPCError.InvalidRequest, "Invalid JSON-RPC request - id");
+			if (request.id < 1) throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_REQUEST, "Invalid JSON-RPC request - id");
 			// Both null and "" are refused here, before the factory splits the method string.
-			if (string.IsNullOrEmpty(request.method)) throw new CrpcJsonException(JSONRPCError.InvalidRequest, "Invalid JSON-RPC request - method");
+			if (string.IsNullOrEmpty(request.method)) throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_REQUEST, "Invalid JSON-RPC request - method");
         }
     }
 }

@@ -329,10 +329,10 @@ namespace Crestron.CRPC
 				// data, using the request id.
 				switch (e.code)
 				{
-					case (int)ErrorCode.ParseError:
+					case (int)CrpcConstants.JsonRpc2Errors.PARSE_ERROR:
 						WriteToLogConditional(LogLevel.Error, "JSON parse error: {0}", e.exceptionmsg);
 						break;
-					case (int)ErrorCode.InvalidRequest:
+					case (int)CrpcConstants.JsonRpc2Errors.INVALID_REQUEST:
 						WriteToLogConditional(LogLevel.Error, "Invalid request exception: {0}", e.exceptionmsg);
 						break;
 					default:

@@ -42,8 +42,8 @@ namespace Crestron.CRPC
 
             // Both keys are set even when a list is empty, so a receiver can read either key
             // without checking for it.
-            temp[CrpcDirectory.EventDirectoryChangedObjectsAdded] = objectsAdded;
-            temp[CrpcDirectory.EventDirectoryChangedObjectsRemoved] = objectsRemoved;
+            temp[CrpcConstants.CrpcServiceConstants.CRPC_EVENT_OBJECTS_ADDED] = objectsAdded;
+            temp[CrpcConstants.CrpcServiceConstants.CRPC_EVENT_OBJECTS_REMOVED] = objectsRemoved;
 
             var eventArgs = new ObjectDirectoryChangedEventArgs(temp);
 
@@ -62,8 +62,8 @@ namespace Crestron.CRPC
 			var removedObjEntryDic = CrpcUtility.BuildGetObjectsDictionary(objentry);
 			objectsRemoved.Add(removedObjEntryDic);
 
-			temp[CrpcDirectory.EventDirectoryChangedObjectsAdded] = objectsAdded;
-			temp[CrpcDirectory.EventDirectoryChangedObjectsRemoved] = objectsRemoved;
+			temp[CrpcConstants.CrpcServiceConstants.CRPC_EVENT_OBJECTS_ADDED] = objectsAdded;
+			temp[CrpcConstants.CrpcServiceConstants.CRPC_EVENT_OBJECTS_REMOVED] = objectsRemoved;
 
 			var eventArgs = new ObjectDirectoryChangedEventArgs(temp);
 

@@ -33,7 +33,7 @@ namespace Crestron.CRPC
 		{
 			ICrpcObject targetObject = svc.GetProxy(objectName);
 			if (null == targetObject) {
-				throw new CrpcJsonException(JsonRpcErrors.InvalidParams, string.Format("The requested object {0} was not found", objectName));
+				throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, string.Format("The requested object {0} was not found", objectName));
 			} 
 			return targetObject;
 		}

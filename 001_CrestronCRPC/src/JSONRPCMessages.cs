@@ -64,7 +64,7 @@ namespace Crestron.CRPC
         }
     }
 
-    internal class JSONRPCError
+    public class JSONRPCError
     {
         public int code;
         public string message;
@@ -75,6 +75,10 @@ namespace Crestron.CRPC
             code = err;
             message = msg;
             data = dat;
+        }
+
+        public JSONRPCError(int err, string msg) : this(err, msg, null)
+        {
         }
     }
 
@@ -89,6 +93,10 @@ namespace Crestron.CRPC
             code = err;
             exceptionmsg = msg;
             data = dat;
+        }
+
+        public CrpcJsonException(int err, string msg) : this(err, msg, null)
+        {
         }
     }
 }

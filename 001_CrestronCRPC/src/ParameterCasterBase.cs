@@ -37,7 +37,7 @@ namespace Crestron.CRPC
 		public override object PerformCast(object src)
 		{
 			if (src == null)
-				throw new CrpcJsonException(JSONRPCError.InvalidParams, string.Format("The value for parameter {0} is null", ParameterName));
+				throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, string.Format("The value for parameter {0} is null", ParameterName));
 
 			// This is an unboxing cast, so src must be a boxed long, the type Json.NET produces
 			// for JSON integers. Any other boxed type throws InvalidCastException rather than a
@@ -52,7 +52,7 @@ namespace Crestron.CRPC
 				return val;
 			}
 			else
-				throw new CrpcJsonException(JSONRPCError.InvalidParams, string.Format("The parameter value for {0} is out of range", ParameterName));
+				throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, string.Format("The parameter value for {0} is out of range", ParameterName));
 		}
 	}
 
@@ -66,7 +66,7 @@ namespace Crestron.CRPC
 		public override object PerformCast(object src)
 		{
 			if (src == null)
-				throw new CrpcJsonException(JSONRPCError.InvalidParams, string.Format("The value for parameter {0} is null", ParameterName));
+				throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, string.Format("The value for parameter {0} is null", ParameterName));
 
 			var result = (long)src;
 
@@ -78,7 +78,7 @@ namespace Crestron.CRPC
 				return val;
 			}
 			else
-				throw new CrpcJsonException(JSONRPCError.InvalidParams, string.Format("The parameter value for {0} is out of range", ParameterName));
+				throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, string.Format("The parameter value for {0} is out of range", ParameterName));
 		}
 	}
 }
