@@ -24,6 +24,18 @@ namespace LodeMediaPlayerDriver
     /// </summary>
     public class TextLinesClass
     {
+        // The menuType values that MenuStatusMsgFactory builds an option menu for.
+        public const int PLAYER_QUEUE = (int)MenuType.QueueItem;
+        public const int TRACK = (int)MenuType.Playable;
+        public const int PLAYLIST = (int)MenuType.Playlist;
+        public const int ALBUM = (int)MenuType.PlayableQueueable;
+        public const int ARTIST = (int)MenuType.PlayableFavouriteable;
+        public const int ALBUM_FAVS = (int)MenuType.PlayableQueueableFavouriteable;
+        public const int DROP = (int)MenuType.PlayableFavourite;
+        public const int DROP_FAVS = (int)MenuType.PlayableQueueableFavourite;
+        public const int PLAYLIST_FAVS = (int)MenuType.PlayableQueueableFavouriteablePlaylist;
+        public const int SEARCH_CRITERIA = (int)MenuType.QueueOptions;
+
         public string NowPlayingL1;
         public string NowPlayingL2;
         public string NowPlayingL3;

@@ -16,3 +16,12 @@ namespace Crestron.CRPC.Common
 		void WriteLine(LogLevel level, string message);
 	}
 }
+
+// Namespaces that CrpcEvents, ServerTransportLayer and CrpcDirectory import; nothing they use lives there.
+namespace Crestron.CRPC.Common.Utilities
+{
+}
+
+namespace Crestron.CRPC.Reflection
+{
+}
