@@ -21,6 +21,8 @@ namespace CRPCConnectionHelper
 {
     public class CRPCConnection
     {
+        private const int MaxJoinLength = 255;
+
         private JoinServerTransport _server;
 
         public void Initialize(simplsharpstringcallback callback, bool debug)
@@ -71,9 +73,15 @@ namespace CRPCConnectionHelper
                 _callback = callback;
             }
 
+            /// <summary>
+            /// A serial join carries at most 255 characters at a time, so longer data goes out
+            /// in consecutive pieces that the receiver joins again.
+            /// </summary>
             public new void Send(byte[] data)
             {
-                _callback(Encoding.GetString(data));
+                string text = Encoding.GetString(data);
+                for (int i = 0; i < text.Length; i += MaxJoinLength)
+                    _callback(text.Substring(i, Math.Min(MaxJoinLength, text.Length - i)));
             }
         }
 

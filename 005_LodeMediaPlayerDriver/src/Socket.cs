@@ -126,7 +126,7 @@ namespace LodeMediaPlayerDriver
         public void connect(string address, string connectionPort)
         {
             // Convert the Port into an Int because we need it for the TCPClient constructor
-            int port = Convert.ToInt16(connectionPort);
+            int port = Convert.ToUInt16(connectionPort);
 
             // If the client is already connected, disconnect it.
             if (client.ClientStatus == Crestron.SimplSharp.CrestronSockets.SocketStatus.SOCKET_STATUS_CONNECTED)
