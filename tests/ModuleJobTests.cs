@@ -2,6 +2,9 @@ using System;
 using Host;
 using Xunit;
 
+// The module, CrpcService and the tag generator keep process-wide state: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
 	/// <summary>Module jobs: the module through the SIMPL+ stand-in against the Lode stand-in on a free loopback port.</summary>
