@@ -58,7 +58,7 @@ namespace Tests
 			public string Type { get { return "Test"; } }
 			public Dictionary<string, string> ConnectionParameters { get { return new Dictionary<string, string>(); } }
 			public IEnumerable<IClientTransportLayer> Clients { get { return new IClientTransportLayer[] { Client }; } }
-			public event Action<IClientTransportLayer> ClosedEvent;
+			public event Action<IClientTransportLayer> ClosedEvent { add { } remove { } }
 			public event ReceivedEvent ReceivedEvent;
 			public bool FilterContains(string name) { return false; }
 			public void AddFilter(string name) { }
@@ -163,14 +163,14 @@ namespace Tests
 
 		// Job 14; the generator's tags are process-wide and have no release, so one test walks them all.
 		[Fact]
-		public void GetNewTagHandsOutLowestFreeTagUntilNoneLeft()
+		public async Task GetNewTagHandsOutLowestFreeTagUntilNoneLeft()
 		{
 			for (int i = 0; i < 256; i++)
 				Assert.Equal(i, CRPCJoinTagGenerator.GetNewTag());
 			Exception e = Assert.Throws<Exception>(() => CRPCJoinTagGenerator.GetNewTag());
 			Assert.Contains("empty tag", e.Message);
 			// The failed call released the lock: another thread gets the same answer, not a lock timeout.
-			e = Assert.ThrowsAsync<Exception>(() => Task.Run(() => CRPCJoinTagGenerator.GetNewTag())).Result;
+			e = await Assert.ThrowsAsync<Exception>(() => Task.Run(() => CRPCJoinTagGenerator.GetNewTag()));
 			Assert.Contains("empty tag", e.Message);
 		}
 

@@ -218,9 +218,9 @@ namespace Crestron.CRPC
             {
 				foreach (CrpcObject obj in _objects.Values)
 				{
-					if (obj.GetType() == typeof(T))
+					if (obj.Instance.GetType() == typeof(T))
 					{
-						yield return obj as T;
+						yield return obj.Instance as T;
 					}
 				}
 			}

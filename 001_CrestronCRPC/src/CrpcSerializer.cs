@@ -71,6 +71,8 @@ namespace Crestron.CRPC
             {
                 var reader = new StringReader(jsonreq);
                 var jsonReader = new JsonTextReader(reader);
+                // Date-like text stays a string, the form the DateTime caster and string parameters take.
+                jsonReader.DateParseHandling = DateParseHandling.None;
                 var serializer = new JsonSerializer();
 
                 var obj = serializer.Deserialize<JSONRPCMethod>(jsonReader);

@@ -30,14 +30,14 @@ namespace Crestron.AppHelperClassesv2_0
 
         public static int GetNewTag()
         {
+            // Waits up to 10 seconds for the lock and throws on timeout rather than scanning
+            // unlocked; the lock was not taken, so it is not released.
+            if (!lockGenerator.WaitForMutex(TIMEOUT_IN_MS))
+                throw new Exception ("CRPCJoinTagGenerator: Could not get lock");
+
             try
             {
                 int tag = -1;
-
-                // Waits up to 10 seconds for the lock and throws on timeout rather than scanning
-                // unlocked.
-                if (!lockGenerator.WaitForMutex(TIMEOUT_IN_MS))
-                    throw new Exception ("CRPCJoinTagGenerator: Could not get lock");
 
                 for (int i = 0; i < NUM_TAGS; i++)
                 {
