@@ -251,7 +251,7 @@ namespace LodeMediaPlayerDriver
         }
         public void queryPlayMode()
         {
-            api.queryVolume();
+            api.queryPlayMode();
         }
 
         public void querySearchCriteria()
@@ -261,7 +261,7 @@ namespace LodeMediaPlayerDriver
 
         public void queryTrackProgress()
         {
-            api.queryPlayMode();
+            api.queryTrackProgress();
         }
 
         public void queryNextTrack()

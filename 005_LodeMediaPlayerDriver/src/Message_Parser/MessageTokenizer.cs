@@ -139,6 +139,8 @@ namespace LodeMediaPlayerDriver.Message_Parser
             else if (s.StartsWith("\"\""))
             {
                 int pos = s.IndexOf("\"\",", 1);
+                // A quoted field that ends the text has no "", after it.
+                if (pos == -1) pos = s.Length - 2;
                 string r = s.Substring(0, pos + 2);
                 s = s.Substring(pos + 2);
                 return r;
@@ -146,10 +148,11 @@ namespace LodeMediaPlayerDriver.Message_Parser
 
             else if (s.Contains(","))
             {
-                // A segment without a leading delimiter drops the comma that follows it.
+                // The comma stays on the remainder, as after a command, so an empty field that
+                // follows is kept, e.g. "a,,b" gives "a", "," and ",b".
                 int pos = s.IndexOf(",", 1);
                 string r = s.Substring(0, pos);
-                s = s.Substring(pos + 1);
+                s = s.Substring(pos);
                 return r;
             }
             else
