@@ -305,10 +305,10 @@ namespace LodeServer
 			return s.Contains(',') ? "\"\"" + s + "\"\"" : s;
 		}
 
-		/// <summary>Q for a field inside {...}: the driver's tokenizer drops an empty field there, but keeps a quoted empty one.</summary>
+		/// <summary>Q for a field inside {...}.</summary>
 		static string A(string s)
 		{
-			return string.IsNullOrEmpty(s) ? "\"\"\"\"" : Q(s);
+			return Q(s);
 		}
 
 		static string Msg(string zone, string text)
