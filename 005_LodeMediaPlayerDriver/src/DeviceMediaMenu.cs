@@ -109,10 +109,10 @@ namespace LodeMediaPlayerDriver
 
         public void processSearch(BrowseEventArgs browse)
         {
-            // Search pages are dropped when their first item has an empty id or when BackToTop has
-            // interrupted browsing. Both checks index items[0], so a response with a total above
-            // zero must carry at least one item.
-            if ((browse.total > 0 && browse.items[0].id == "") || isBrowseIterupted)
+            // Search pages are dropped when they found nothing, when their first item has an empty
+            // id or when BackToTop has interrupted browsing. The header below indexes items[0], so
+            // a response with a total above zero must carry at least one item.
+            if ((browse.total == 0 || browse.items[0].id == "") || isBrowseIterupted)
             {
                 return;
             }
@@ -441,6 +441,8 @@ namespace LodeMediaPlayerDriver
         {
             if (statusMsgMenuChanged != null)
             {
+                // A null message (the prompt was answered) goes out as an empty, hidden one.
+                menuStatusMsg = menuStatusMsg ?? new MenuStatusMsg();
                 MenuStatusMsgEventArgs mse = new MenuStatusMsgEventArgs(menuStatusMsg.text, menuStatusMsg.timeoutSec, menuStatusMsg.userInputRequired, menuStatusMsg.initialUserInput, menuStatusMsg.show, menuStatusMsg.textForItems, menuStatusMsg.localExit);
                 statusMsgMenuChanged(this, mse);
             }
