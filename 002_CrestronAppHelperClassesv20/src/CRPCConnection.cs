@@ -75,13 +75,15 @@ namespace CRPCConnectionHelper
 
             /// <summary>
             /// A serial join carries at most 255 characters at a time, so longer data goes out
-            /// in consecutive pieces that the receiver joins again.
+            /// in consecutive pieces that the receiver joins again; a reply and an event sent from
+            /// two threads do not interleave their pieces.
             /// </summary>
             public new void Send(byte[] data)
             {
                 string text = Encoding.GetString(data);
-                for (int i = 0; i < text.Length; i += MaxJoinLength)
-                    _callback(text.Substring(i, Math.Min(MaxJoinLength, text.Length - i)));
+                lock (_callback)
+                    for (int i = 0; i < text.Length; i += MaxJoinLength)
+                        _callback(text.Substring(i, Math.Min(MaxJoinLength, text.Length - i)));
             }
         }
 
