@@ -147,7 +147,7 @@ namespace Tests
 			Assert.Equal("Midnight Express", Lines(Call(menu + ".GetData", "{\"item\":4,\"count\":1}"))[0]);
 			Call(menu + ".PressAndHold", "{\"item\":4}");
 			Assert.Equal("Play Now", (string)Event("StatusMsgMenuChanged", p => (bool)p["show"])["textForItems"][0]);
-			Call(menu + ".StatusMsgResponseMenu", "{\"id\":1,\"userInput\":\"\"}");
+			Assert.True((bool)Call(menu + ".StatusMsgResponseMenu", "{\"id\":1,\"userInput\":\"\"}")["result"]);
 			Assert.True(SpinWait.SpinUntil(() => server.GetZone("Living Room").Transport == "PLAYING", 5000));
 			LodeServer.Zone zone = server.GetZone("Living Room");
 			Assert.Equal("t4", zone.Queue[zone.Current]);
@@ -156,9 +156,10 @@ namespace Tests
 			Assert.Equal("Albums", Lines(Call(menu + ".GetData", "{\"item\":1,\"count\":1}"))[0]);
 			Assert.False((bool)Call(menu + ".Back", "{}")["result"]);
 
-			Call(menu + ".Find", "{\"query\":\"tide\"}");
-			Event("ListChanged", p => (int)p["count"] == 6);
-			Assert.Contains("Low Tide", Lines(Call(menu + ".GetData", "{\"item\":1,\"count\":10}")));
+			// No artist matches: that criterion's empty page is left out.
+			Call(menu + ".Find", "{\"query\":\"night\"}");
+			Event("ListChanged", p => (int)p["count"] == 4);
+			Assert.Contains("Night Trains", Lines(Call(menu + ".GetData", "{\"item\":1,\"count\":10}")));
 
 			Call(menu + ".QuickList", "{}");
 			Assert.Equal(zone.Queue.Count, Lines(Call(menu + ".GetData", "{\"item\":1,\"count\":20}")).Length);
