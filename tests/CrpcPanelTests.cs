@@ -111,6 +111,8 @@ namespace Tests
 			Assert.Contains("Play", members["result"]["methods"]["method"].Select(m => (string)m["name"]));
 			Assert.Equal("paused", (string)Call(player + ".GetProperty", "{\"propName\":\"PlayerState\"}")["result"]["PlayerState"]);
 			Assert.Equal("Morning Tide", (string)Call(player + ".GetProperty", "{\"propName\":\"TextLines\"}")["result"]["TextLines"][0]);
+			Call(player + ".SetProperty", "{\"propName\":\"Language\",\"propValue\":\"en\"}");
+			Assert.Equal("en", (string)Call(player + ".GetProperty", "{\"propName\":\"Language\"}")["result"]["Language"]);
 
 			Call(player + ".RegisterEvent", "{\"ev\":\"StateChanged\",\"handle\":\"h1\"}");
 			Assert.True((bool)Call(player + ".Play", "{}")["result"]);
