@@ -31,6 +31,8 @@ namespace Tests
 			player = Call("Crpc.GetObjects", "{}")["result"]["objects"]["object"]
 				.Select(o => (string)o["instanceName"]).Where(n => n.StartsWith("MediaPlayer-"))
 				.OrderBy(n => int.Parse(n.Substring(12))).Last();
+			// The zone's state comes in after the root listing that GetMenu hands to new menus.
+			Assert.True(SpinWait.SpinUntil(() => (string)Property("PlayerState") == "paused", 5000));
 		}
 
 		public void Dispose()
@@ -96,6 +98,11 @@ namespace Tests
 			return found["params"]["parameters"];
 		}
 
+		JToken Property(string name)
+		{
+			return Call(player + ".GetProperty", "{\"propName\":\"" + name + "\"}")["result"][name];
+		}
+
 		static string[] Lines(JObject reply)
 		{
 			return reply["result"].Select(i => (string)i["L1"]).ToArray();
@@ -109,10 +116,9 @@ namespace Tests
 			Assert.Equal("1.0", (string)registered["result"]["ver"]);
 			JObject members = Call("Crpc.GetMembers", "{\"object\":\"" + player + "\"}");
 			Assert.Contains("Play", members["result"]["methods"]["method"].Select(m => (string)m["name"]));
-			Assert.Equal("paused", (string)Call(player + ".GetProperty", "{\"propName\":\"PlayerState\"}")["result"]["PlayerState"]);
-			Assert.Equal("Morning Tide", (string)Call(player + ".GetProperty", "{\"propName\":\"TextLines\"}")["result"]["TextLines"][0]);
+			Assert.Equal("Morning Tide", (string)Property("TextLines")[0]);
 			Call(player + ".SetProperty", "{\"propName\":\"Language\",\"propValue\":\"en\"}");
-			Assert.Equal("en", (string)Call(player + ".GetProperty", "{\"propName\":\"Language\"}")["result"]["Language"]);
+			Assert.Equal("en", (string)Property("Language"));
 
 			Call(player + ".RegisterEvent", "{\"ev\":\"StateChanged\",\"handle\":\"h1\"}");
 			Assert.True((bool)Call(player + ".Play", "{}")["result"]);
@@ -126,7 +132,7 @@ namespace Tests
 			Call(player + ".DeregisterEvent", "{\"ev\":\"StateChanged\",\"handle\":\"h1\"}");
 			Call(player + ".Pause", "{}");
 			Assert.True(SpinWait.SpinUntil(() => server.GetZone("Living Room").Transport == "PAUSED_PLAYBACK", 5000));
-			Assert.True(SpinWait.SpinUntil(() => (string)Call(player + ".GetProperty", "{\"propName\":\"PlayerState\"}")["result"]["PlayerState"] == "paused", 5000));
+			Assert.True(SpinWait.SpinUntil(() => (string)Property("PlayerState") == "paused", 5000));
 			lock (messages)
 			{
 				Assert.DoesNotContain(messages, m => (string)m["params"]?["parameters"]?["PlayerState"] == "paused");
@@ -164,7 +170,8 @@ namespace Tests
 			Assert.Contains("Night Trains", Lines(Call(menu + ".GetData", "{\"item\":1,\"count\":10}")));
 
 			Call(menu + ".QuickList", "{}");
-			Assert.Equal(zone.Queue.Count, Lines(Call(menu + ".GetData", "{\"item\":1,\"count\":20}")).Length);
+			// The queue showing follows the server's, once the driver has heard of the change.
+			Assert.True(SpinWait.SpinUntil(() => Lines(Call(menu + ".GetData", "{\"item\":1,\"count\":20}")).Length == zone.Queue.Count, 5000));
 			Assert.True((bool)Call(menu + ".BackToTop", "{}")["result"]);
 			Assert.Equal(5, Lines(Call(menu + ".GetData", "{\"item\":1,\"count\":10}")).Length);
 		}
