@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -23,6 +24,21 @@ namespace Tests
 			public ushort Level;
 			public float Gain;
 			public DateTime At;
+
+			[CrpcMember("Mode")]
+			public string HeatMode { get; set; }
+
+			/// <summary>Args with a public property beside EventParameters.</summary>
+			public class ChangedArgs : CrpcEventArgs
+			{
+				public ChangedArgs(object parameters) : base(parameters) { }
+				public int Reading { get { return 1; } }
+			}
+
+			[CrpcMember("Changed")]
+			public event CrpcEventHandler<ChangedArgs> OnChanged;
+
+			public void Change() { OnChanged(this, new ChangedArgs("eco")); }
 
 			[CrpcMember]
 			public string Echo(string text)
@@ -107,6 +123,28 @@ namespace Tests
 				Assert.Equal(CrpcService.Instance.Id, client.Id);
 				Assert.Same(probe, client.GetObject<Probe>(name));
 				Assert.Contains(probe, client.GetObjects<Probe>());
+			});
+		}
+
+		// Renamed members go out under the names clients use, and a richer args type is described.
+		[Fact]
+		public void RenamedMembersGoOutUnderTheirCrpcNames()
+		{
+			WithService((server, name, probe) =>
+			{
+				probe.HeatMode = "eco";
+				JObject reply = server.Request("{\"jsonrpc\":\"2.0\",\"id\":1,\"method\":\"" + name + ".GetProperty\",\"params\":{}}");
+				Assert.Equal("eco", (string)reply["result"]["Mode"]);
+				Assert.Null(reply["result"]["HeatMode"]);
+
+				reply = server.Request("{\"jsonrpc\":\"2.0\",\"id\":2,\"method\":\"Crpc.GetMembers\",\"params\":{\"object\":\"" + name + "\"}}");
+				JToken definition = reply["result"]["events"]["event"][0]["definition"];
+				Assert.Equal(new[] { "EventParameters", "Reading" }, definition.Select(p => (string)p["name"]).OrderBy(n => n));
+
+				server.Request("{\"jsonrpc\":\"2.0\",\"id\":3,\"method\":\"" + name + ".RegisterEvent\",\"params\":{\"ev\":\"Changed\",\"handle\":\"h\"}}");
+				server.Client.Sent.Clear();
+				probe.Change();
+				Assert.Equal("Changed", (string)JObject.Parse(Assert.Single(server.Client.Sent))["params"]["ev"]);
 			});
 		}
 

@@ -111,15 +111,15 @@ namespace Crestron.CRPC
                 foreach(var handlerMember in eventDelegateMethodInfo )
                 {
                     // Describes the args type through its public properties, giving each a name
-                    // and a short type name.
+                    // and a short type name in an entry of its own.
                     var param = handlerMember.GetProperties();
-                    var eventParams = new Dictionary<string, object>(param.Length * 2);
                     foreach(var paramMember in param)
                     {
+                        var eventParams = new Dictionary<string, object>(2);
                         eventParams.Add("name", paramMember.Name);
                         eventParams.Add("@type", paramMember.PropertyType.Name);
+                        eventDelegateMethodList.Add(eventParams);
                     }
-                    eventDelegateMethodList.Add(eventParams);
                 }
                 eventMap.Add("definition", eventDelegateMethodList);
 

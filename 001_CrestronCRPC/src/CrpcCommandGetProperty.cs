@@ -77,11 +77,11 @@ namespace Crestron.CRPC
 		{
 			object result = null;
 			Dictionary<string, object> results = new Dictionary<string, object>(_targetObject.Properties.Count);
-			foreach (PropertyInfo pi in _targetObject.Properties.Values) {
+			foreach (KeyValuePair<string, PropertyInfo> pi in _targetObject.Properties) {
 				// Write-only properties are skipped, so they are simply absent from the result.
-				if (pi.CanRead) {
-					result = pi.GetValue(_targetObject.Instance, null);
-					results[pi.Name] = result;
+				if (pi.Value.CanRead) {
+					result = pi.Value.GetValue(_targetObject.Instance, null);
+					results[pi.Key] = result;
 				}
 			}
 			return new JSONRPCResponse(results, null, _jsonMethod.id);

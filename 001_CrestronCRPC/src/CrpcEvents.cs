@@ -271,9 +271,8 @@ namespace Crestron.CRPC
         {
             try
             {
-                // Uses the reflected event's name when one was recorded, and otherwise the name
-                // stored at registration.
-                string evname = (cei.EventInfo == null) ? cei.EventName : cei.EventInfo.Name;
+                // Uses the name the client registered, the one the directory holds the event under.
+                string evname = cei.EventName;
                 // System objects are addressed as "Crpc", so their notifications go out as method
                 // "Crpc.Event".
                 string objname = cei.Object.IsSystemObject ? "Crpc" : cei.Object.Name;
