@@ -176,6 +176,39 @@ namespace Tests
 			Assert.Equal(5, Lines(Call(menu + ".GetData", "{\"item\":1,\"count\":10}")).Length);
 		}
 
+		// Job 10: a list refreshed after a delete, in place or after Back, and QuickList after a Find from the queue
+		[Fact]
+		public void MenuShowsTheRefreshedListAndTheQueueAgain()
+		{
+			string menu = (string)Call(player + ".GetMenu", "{\"uuid\":\"5d0e3c3e-1111-4c1e-9a4e-000000000003\"}")["result"]["instanceName"];
+			Call(menu + ".RegisterEvent", "{\"ev\":\"ListChanged\",\"handle\":\"list\"}");
+			Call(menu + ".Reset", "{}");
+			server.Mutate(() => server.Library.Playlists.Add(new LodeServer.Playlist { Id = "p2", Name = "Road Trip", Tracks = { "t1" } }));
+			Func<int, bool> shows = rows => SpinWait.SpinUntil(() => (int)Call(menu + ".GetProperty", "{\"propName\":\"ItemCnt\"}")["result"]["ItemCnt"] == rows
+				&& Lines(Call(menu + ".GetData", "{\"item\":1,\"count\":10}")).Length == rows, 5000);
+
+			Call(menu + ".Select", "{\"item\":4}");
+			Assert.True(shows(2));
+			Call(menu + ".PressAndHold", "{\"item\":2}");
+			Call(menu + ".StatusMsgResponseMenu", "{\"id\":2,\"userInput\":\"\"}");
+			Assert.True(shows(1));
+
+			Call(menu + ".Select", "{\"item\":1}");
+			Assert.True(shows(3));
+			Call(menu + ".Back", "{}");
+			Call(menu + ".PressAndHold", "{\"item\":1}");
+			Call(menu + ".StatusMsgResponseMenu", "{\"id\":2,\"userInput\":\"\"}");
+			Assert.True(shows(0));
+			Assert.Empty(server.Library.Playlists);
+
+			Call(menu + ".QuickList", "{}");
+			Call(menu + ".Find", "{\"query\":\"night\"}");
+			Event("ListChanged", p => (int)p["count"] == 4);
+			Call(menu + ".QuickList", "{}");
+			string[] queue = server.GetZone("Living Room").Queue.Select(t => server.Library.TrackById(t).Title).ToArray();
+			Assert.Equal(queue, Lines(Call(menu + ".GetData", "{\"item\":1,\"count\":10}")));
+		}
+
 		// Job 11: an error the service can answer goes back with the request id; a line it cannot read, or one without an id or an Object.Method, gets silence.
 		[Theory]
 		[InlineData("{\"jsonrpc\":\"2.0\",\"id\":9,\"method\":\"Crpc.Nope\",\"params\":{}}", -32601)]

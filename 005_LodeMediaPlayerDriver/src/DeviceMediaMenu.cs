@@ -140,6 +140,7 @@ namespace LodeMediaPlayerDriver
                 }
                 menuData.myMenu.Add(Level, currentMenu);
                 menuStack.Push(Level);
+                isQueueShowing = false;
             }
 
             string type = firstLetterToUpper(browse.items[0].id.Split('/')[2]);
@@ -256,18 +257,20 @@ namespace LodeMediaPlayerDriver
                 }
                 else
                 {
+                    //to account for possible cached menu data use the menuman current menu
+                    currentMenu = menuData.myMenu[menuStack.Peek()];
                     // The menu on top of the stack may have been cached from an earlier visit. If
                     // the server total has changed, its items are discarded so the new pages are
-                    // not appended to stale ones.
+                    // not appended to stale ones, and it takes the new total.
                     if (currentMenu.total != browse.total)
                     {
                         //we are using cached menu data and no longer have all items need to reinitialize
                         TriggerClearEvent();
                         
                         currentMenu.menuItems = new List<TextLinesClass>();
+                        currentMenu.total = browse.total;
+                        ItemCnt = browse.total;
                     }
-                    //to account for possible cached menu data use the menuman current menu
-                    currentMenu = menuData.myMenu[menuStack.Peek()];
                 }
 
                 /*
@@ -592,6 +595,7 @@ namespace LodeMediaPlayerDriver
                 Title = menuData.myMenu[menuStack.Peek()].MenuTitle;
                 Subtitle = menuData.myMenu[menuStack.Peek()].MenuSubtitle;
                 ItemCnt = menuData.myMenu[menuStack.Peek()].menuItems.Count;
+                currentBrowseId = menuData.myMenu[menuStack.Peek()].BrowseId;
                 isQueueShowing = false;
                 isQueueOptionsShowing = false;
 
