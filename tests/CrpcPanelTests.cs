@@ -181,9 +181,11 @@ namespace Tests
 		public void MenuShowsTheRefreshedListAndTheQueueAgain()
 		{
 			string menu = (string)Call(player + ".GetMenu", "{\"uuid\":\"5d0e3c3e-1111-4c1e-9a4e-000000000003\"}")["result"]["instanceName"];
-			Call(menu + ".RegisterEvent", "{\"ev\":\"ListChanged\",\"handle\":\"list\"}");
 			Call(menu + ".Reset", "{}");
 			server.Mutate(() => server.Library.Playlists.Add(new LodeServer.Playlist { Id = "p2", Name = "Road Trip", Tracks = { "t1" } }));
+			// The driver reads the server's lines in order: once it has the later volume, it has had the playlists notice.
+			server.Mutate(() => server.GetZone("Living Room").Volume = 50);
+			Assert.True(host.WaitForOutput("VOLUMEOUT", (50 * 655).ToString(), 5000));
 			Func<int, bool> shows = rows => SpinWait.SpinUntil(() => (int)Call(menu + ".GetProperty", "{\"propName\":\"ItemCnt\"}")["result"]["ItemCnt"] == rows
 				&& Lines(Call(menu + ".GetData", "{\"item\":1,\"count\":10}")).Length == rows, 5000);
 
@@ -203,7 +205,9 @@ namespace Tests
 
 			Call(menu + ".QuickList", "{}");
 			Call(menu + ".Find", "{\"query\":\"night\"}");
-			Event("ListChanged", p => (int)p["count"] == 4);
+			// The queue's own ListChanged also counts 4, so all 4 rows of results are waited for by a line only they hold.
+			string[] found = null;
+			Assert.True(SpinWait.SpinUntil(() => (found = Lines(Call(menu + ".GetData", "{\"item\":1,\"count\":10}"))).Length == 4 && found.Contains("Night Trains"), 5000));
 			Call(menu + ".QuickList", "{}");
 			string[] queue = server.GetZone("Living Room").Queue.Select(t => server.Library.TrackById(t).Title).ToArray();
 			Assert.Equal(queue, Lines(Call(menu + ".GetData", "{\"item\":1,\"count\":10}")));
