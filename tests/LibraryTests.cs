@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -39,6 +42,11 @@ namespace Tests
 			public event CrpcEventHandler<ChangedArgs> OnChanged;
 
 			public void Change() { OnChanged(this, new ChangedArgs("eco")); }
+
+			[CrpcMember("Stopped")]
+			public event CrpcEventHandler<ChangedArgs> OnStopped;
+
+			public void Stop() { OnStopped(this, new ChangedArgs("off")); }
 
 			[CrpcMember]
 			public string Echo(string text)
@@ -148,6 +156,75 @@ namespace Tests
 			});
 		}
 
+		// Events sharing an args type each reach their own subscription, and an unregistered object is let go.
+		[Fact]
+		public void EventsSharingAnArgsTypeGoOutApartAndLeaveWithTheObject()
+		{
+			Probe kept = null;
+			WithService((server, name, probe) =>
+			{
+				kept = probe;
+				server.Request("{\"jsonrpc\":\"2.0\",\"id\":1,\"method\":\"" + name + ".RegisterEvent\",\"params\":{\"ev\":\"Changed\",\"handle\":\"h1\"}}");
+				server.Request("{\"jsonrpc\":\"2.0\",\"id\":2,\"method\":\"" + name + ".RegisterEvent\",\"params\":{\"ev\":\"Stopped\",\"handle\":\"h2\"}}");
+				server.Client.Sent.Clear();
+				probe.Stop();
+				JObject sent = JObject.Parse(Assert.Single(server.Client.Sent));
+				Assert.Equal("Stopped", (string)sent["params"]["ev"]);
+				Assert.Equal("h2", (string)sent["params"]["handle"]);
+				server.Client.Sent.Clear();
+				probe.Change();
+				Assert.Equal("h1", (string)JObject.Parse(Assert.Single(server.Client.Sent))["params"]["handle"]);
+			});
+			Assert.Null(typeof(Probe).GetField("OnChanged", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kept));
+		}
+
+		// Actions queued while a request runs stay with its thread when a request on another thread ends first.
+		[Fact]
+		public void PostProcessingStaysWithItsThread()
+		{
+			WithService((server, name, probe) =>
+			{
+				string echo = "{\"jsonrpc\":\"2.0\",\"id\":1,\"method\":\"" + name + ".Echo\",\"params\":{\"text\":\"hi\"}}";
+				int ran = 0;
+				ManualResetEventSlim queued = new ManualResetEventSlim();
+				ManualResetEventSlim answered = new ManualResetEventSlim();
+				Task other = Task.Run(() =>
+				{
+					CrpcService.AddPostProcessing(new Action(() => ran++));
+					queued.Set();
+					answered.Wait();
+					server.Request(echo);
+				});
+				queued.Wait();
+				server.Request(echo);
+				Assert.Equal(0, ran);
+				answered.Set();
+				other.Wait();
+				Assert.Equal(1, ran);
+			});
+		}
+
+		// Each Send goes out on a connection of its own, closed once the buffer is out.
+		[Fact]
+		public void ClientTransportSendsOnAConnectionItCloses()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			try
+			{
+				new ClientTransportLayer("TCP", "127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port).Send(Encoding.UTF8.GetBytes("hello"));
+				using (TcpClient accepted = listener.AcceptTcpClient())
+				{
+					accepted.ReceiveTimeout = 5000;
+					Assert.Equal("hello", new StreamReader(accepted.GetStream()).ReadToEnd());
+				}
+			}
+			finally
+			{
+				listener.Stop();
+			}
+		}
+
 		// Job 13
 		[Fact]
 		public void RequestValuesAreCastToDeclaredParameterTypes()
@@ -191,6 +268,7 @@ namespace Tests
 		[InlineData(typeof(sbyte), 128L)]
 		[InlineData(typeof(int), 2147483648L)]
 		[InlineData(typeof(uint), -1L)]
+		[InlineData(typeof(ulong), -1L)]
 		[InlineData(typeof(float), 1e39)]
 		[InlineData(typeof(DateTime), null)]
 		public void CasterRejectsOutOfRangeOrNullWithInvalidParams(Type type, object json)

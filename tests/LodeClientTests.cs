@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using LodeMediaPlayerDriver;
 using Xunit;
@@ -101,6 +104,30 @@ namespace Tests
 
 			client.queryQueue(0, 10);
 			Assert.True(Fired<QueueEventArgs>(e => e.zone == "Living Room" && e.total == 4 && e.items[3].name1 == "Midnight Express"));
+		}
+
+		/// <summary>An empty line from the server is passed over, and the replies after it still arrive.</summary>
+		[Fact]
+		public void RepliesAfterAnEmptyLineStillArrive()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			try
+			{
+				LodeClient client = new LodeClient();
+				client.fireVolumeChangedEvent += (s, e) => Record(e);
+				client.setZoneName("Office");
+				client.connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port.ToString());
+				using (TcpClient lode = listener.AcceptTcpClient())
+				{
+					lode.GetStream().Write(Encoding.ASCII.GetBytes("\r\n~VOLUME,Office,30\r\n"));
+					Assert.True(Fired<VolumeEventArgs>(e => e.zone == "Office" && e.volume == "30"));
+				}
+			}
+			finally
+			{
+				listener.Stop();
+			}
 		}
 
 		/// <summary>Each query reaches the server as its own question and raises the event of its reply.</summary>

@@ -69,6 +69,10 @@ namespace Crestron.CRPC
 			if (string.IsNullOrEmpty(_uuid))
 				throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, "The uuid parameter is required for Crpc.Register");
 
+			Guid uuid;
+			if (!Guid.TryParse(_uuid, out uuid))
+				throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, "The uuid parameter is not a valid uuid for Crpc.Register");
+
 			// Encoding is optional, but the reply always reports UTF-8 whatever the client sent.
 			if (string.IsNullOrEmpty(_encoding)) _encoding = "UTF-8";
 
@@ -83,8 +87,7 @@ namespace Crestron.CRPC
 
 		private JSONRPCResponse RegisterClient()
 		{
-			// The Guid constructor throws FormatException for a uuid that is not in a recognised
-			// Guid format, because CheckParameters only tests that the string is non-empty.
+			// CheckParameters has already refused a uuid that is not in a recognised Guid format.
 			Guid id = new Guid(_uuid);
 			CrpcDirectory client = new CrpcDirectory();
 			client.Initialize(_name, "1.0", id, _maxPacket);

@@ -133,8 +133,8 @@ namespace Crestron.CRPC
 				case "TCP":
                 {
                     Socket s;
-                    // Each call resolves the host and opens a new connection. The socket is not
-                    // kept in a field between sends.
+                    // Each call resolves the host and opens a new connection, which it closes
+                    // again once the buffer is sent. The socket is not kept in a field between sends.
                     s = ConnectSocket(_connectionParameters["ip"], int.Parse(_connectionParameters["port"]));
                     if(s == null)
 					{
@@ -143,7 +143,8 @@ namespace Crestron.CRPC
 						throw new SocketException();
 					}
 					// Sends the buffer in one call and adds no framing or length prefix.
-					s.Send(data, data.Length, SocketFlags.None);
+					using (s)
+						s.Send(data, data.Length, SocketFlags.None);
 					break;
 				}
 			}

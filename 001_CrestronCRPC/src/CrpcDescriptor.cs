@@ -232,6 +232,9 @@ namespace Crestron.CRPC
             // Same unbox requirement as the UInt32 caster: src must be a boxed long.
             var l = (long)src;
 
+            if (l < 0)
+                throw new CrpcJsonException(-32602, string.Format("The parameter value for {0} is out of range", ParameterName), null);
+
             return (ulong)l;
         }
     }

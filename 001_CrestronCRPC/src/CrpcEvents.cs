@@ -1,12 +1,12 @@
 /*
  * Tracks which client transports have subscribed to which events of exposed objects, and forwards
  * raised events to them as JSON-RPC notifications. RegisterEvent stores a subscription under its
- * event-args type. For the first subscription of an object and args type, it also attaches a
- * reflected RaiseEvent<T> delegate to the object's event. When the object fires, RaiseEvent picks
- * the records of that args type whose object instance is the sender. It serializes one
- * notification per record while holding the lock and sends them after releasing it. The
- * UnregisterEvent overloads remove records by exact subscription, by client, by every client of a
- * server transport, or by object name.
+ * event-args type. For the first subscription of an object's event, it also attaches a reflected
+ * RaiseEvent<T> delegate to that event. When the object fires, RaiseEvent picks the records of
+ * that args type and event whose object instance is the sender. It serializes one notification
+ * per record while holding the lock and sends them after releasing it. The UnregisterEvent
+ * overloads remove records by exact subscription, by client, by every client of a server
+ * transport, or by object name; the last also detaches the delegates from the object.
  */
 using Crestron.CRPC.Common;
 using Crestron.CRPC.Common.Utilities;
@@ -26,16 +26,16 @@ namespace Crestron.CRPC
         private readonly Dictionary<Type, List<CrpcEventInfo>> _registeredEvents = new Dictionary<Type, List<CrpcEventInfo>>();
         private readonly XLockObject _registeredEventsSync = new XLockObject();
         /// <summary>
-        /// One handler delegate per args type, cached across all instances of this class because
-        /// the field is static.
+        /// One handler delegate per event, cached across all instances of this class because the
+        /// field is static.
         /// </summary>
-        private static readonly Dictionary<Type, Delegate> _eventDelegateMap = new Dictionary<Type, Delegate>();
+        private static readonly Dictionary<EventInfo, Delegate> _eventDelegateMap = new Dictionary<EventInfo, Delegate>();
         private static readonly XLockObject _eventDelegateSync = new XLockObject();
         /// <summary>
-        /// For each object instance, the args types whose handler has already been attached, so a
-        /// handler is attached at most once per instance and type.
+        /// For each object instance, the events whose handler has already been attached, so a
+        /// handler is attached at most once per instance and event.
         /// </summary>
-        private readonly Dictionary<object, List<Type>> _eventInstanceMap = new Dictionary<object, List<Type>>();
+        private readonly Dictionary<object, List<EventInfo>> _eventInstanceMap = new Dictionary<object, List<EventInfo>>();
         private readonly XLockObject _eventInstanceSync = new XLockObject();
 
         public CrpcEvents()
@@ -60,10 +60,10 @@ namespace Crestron.CRPC
                     bool addItem = true;
                     foreach (var evinfo in eventList)
                     {
-                        // Matching uses only the transport and the object name, not the event
-                        // name. A repeat registration for the same pair under this args type
-                        // therefore only replaces the handle.
-                        if (evinfo.TransportLayer == transport && evinfo.Object.Name == crpcObj.Name)
+                        // Matching uses the transport, the object name and the event name. A
+                        // repeat registration for the same event therefore only replaces the
+                        // handle.
+                        if (evinfo.TransportLayer == transport && evinfo.Object.Name == crpcObj.Name && evinfo.EventName == eventName)
                         {
                             evinfo.Handle = handle;
                             // found an event for this transport layer and crpc object so just update the handle
@@ -95,7 +95,7 @@ namespace Crestron.CRPC
             if (addEvent)
             {
                 //Use reflection to to create the event.add the event delegate to the object
-                Delegate eventDelegate = GetEventHandler(ei, paramType);
+                Delegate eventDelegate = GetEventHandler(ei);
                 AddEventHandlerToObject(ei, crpcObj, paramType, eventDelegate);
             }
         }
@@ -209,9 +209,22 @@ namespace Crestron.CRPC
                     }
                 }
             }
+
+            // The delegates come off the object's events, so the object is no longer held here and
+            // gets them back when it is registered and subscribed again.
+            using (new XLock(_eventInstanceSync))
+            {
+                List<EventInfo> attached;
+                if (_eventInstanceMap.TryGetValue(obj.Instance, out attached))
+                {
+                    foreach (EventInfo ei in attached)
+                        ei.RemoveEventHandler(obj.Instance, GetEventHandler(ei));
+                    _eventInstanceMap.Remove(obj.Instance);
+                }
+            }
         }
 
-        public void RaiseEvent<T>(Object sender, T e) where T : CrpcEventArgs
+        public void RaiseEvent<T>(Object sender, T e, EventInfo ei) where T : CrpcEventArgs
         {
             // The lookup uses the runtime type of the args, not T. A derived args type therefore
             // finds only the subscriptions registered under that exact type.
@@ -228,10 +241,10 @@ namespace Crestron.CRPC
                 {
                     foreach(CrpcEventInfo cei in eventList)
                     {
-                        // The handler is shared by every instance with this args type, so the
+                        // The handler is shared by every instance with this event, so the
                         // sender's reference identity picks out which object's subscribers get the
-                        // event.
-                        if (cei.Object.Instance != sender)
+                        // event, and the event it fired picks out their subscriptions to it.
+                        if (cei.Object.Instance != sender || cei.EventInfo != ei)
                         {
                             //Do not send this event
                             continue;
@@ -314,23 +327,45 @@ namespace Crestron.CRPC
         }
 
 
-        private Delegate GetEventHandler(EventInfo ei, Type paramType)
+        private Delegate GetEventHandler(EventInfo ei)
         {
             using (new XLock(_eventDelegateSync))
             {
                 Delegate retVal;
-                if (!_eventDelegateMap.TryGetValue(paramType, out retVal))
+                if (!_eventDelegateMap.TryGetValue(ei, out retVal))
                 {
-                    // Builds the closed generic RaiseEvent<argsType> and binds it to this instance
-                    // as a delegate of the event's own handler type. Because the cache is static,
-                    // an entry created by one instance is reused by all of them.
+                    // Builds the closed generic RaiseEvent<argsType> of a forwarder that holds this
+                    // instance and the event, as a delegate of the event's own handler type.
+                    // Because the cache is static, an entry created by one instance is reused by
+                    // all of them.
                     Type argsType = CrpcUtility.GetEventArgsType(ei);
-                    var me = typeof(CrpcEvents).GetMethod("RaiseEvent");
+                    var me = typeof(EventForwarder).GetMethod("RaiseEvent");
                     var raiseEvent = me.MakeGenericMethod(new Type[] { argsType });
-                    retVal = Delegate.CreateDelegate(ei.EventHandlerType, this, raiseEvent);
-                    _eventDelegateMap[paramType] = retVal;
+                    retVal = Delegate.CreateDelegate(ei.EventHandlerType, new EventForwarder(this, ei), raiseEvent);
+                    _eventDelegateMap[ei] = retVal;
                 }
                 return retVal;
+            }
+        }
+
+        /// <summary>
+        /// Passes one event on to RaiseEvent together with that event, so events sharing an args
+        /// type reach only their own subscriptions.
+        /// </summary>
+        private class EventForwarder
+        {
+            private readonly CrpcEvents _events;
+            private readonly EventInfo _eventInfo;
+
+            public EventForwarder(CrpcEvents events, EventInfo ei)
+            {
+                _events = events;
+                _eventInfo = ei;
+            }
+
+            public void RaiseEvent<T>(Object sender, T e) where T : CrpcEventArgs
+            {
+                _events.RaiseEvent(sender, e, _eventInfo);
             }
         }
 
@@ -340,7 +375,7 @@ namespace Crestron.CRPC
             {
                 // The check and the attach both run under _eventInstanceSync, so two concurrent
                 // registrations cannot attach the same handler twice.
-                if (!IsEventDelegateAdded(target.Instance, paramType))
+                if (!IsEventDelegateAdded(target.Instance, ei))
                 {
                     ei.AddEventHandler(target.Instance, handler);
                 }
@@ -348,25 +383,25 @@ namespace Crestron.CRPC
         }
 
         /// <summary>
-        /// Caller must hold _eventInstanceSync. This check also records paramType, so it returns
-        /// false the first time for an instance and type, and true on every later call.
+        /// Caller must hold _eventInstanceSync. This check also records the event, so it returns
+        /// false the first time for an instance and event, and true on every later call.
         /// </summary>
-        private bool IsEventDelegateAdded(object obj, Type paramType)
+        private bool IsEventDelegateAdded(object obj, EventInfo ei)
         {
-            List<Type> eventList;
+            List<EventInfo> eventList;
             if(_eventInstanceMap.TryGetValue(obj, out eventList))
             {
-                bool returnVal = eventList.Contains(paramType);
+                bool returnVal = eventList.Contains(ei);
                 if(!returnVal)
                 {
-                    eventList.Add(paramType);
+                    eventList.Add(ei);
                 }
                 return returnVal;
             }
             else
             {
-                List<Type> paramList = new List<Type>();
-                paramList.Add(paramType);
+                List<EventInfo> paramList = new List<EventInfo>();
+                paramList.Add(ei);
                 _eventInstanceMap.Add(obj, paramList);
                 return false;
             }

@@ -3,7 +3,7 @@
  * parsed and validated as JSON-RPC, turned into a command, checked and executed. The resulting
  * response is then serialized and sent back on the same transport. Failures become JSON-RPC error
  * responses, except parse and invalid-request errors, which produce no reply. Post-processing
- * queued during the call runs only after a successful send.
+ * queued during the call runs only after a successful send, and is dropped when the send fails.
  */
 /*
  * Makes the service act as a directory by forwarding each directory member to the inner
@@ -187,9 +187,9 @@ namespace Crestron.CRPC
 			}
 			finally
 			{
-				// Freeing the slot drops this thread's list, so the next request on the thread
-				// starts with no queued actions.
-				System.Threading.Thread.FreeNamedDataSlot("post-processing");
+				// Clearing this thread's data drops its list, so the next request on the thread
+				// starts with no queued actions; the lists of other threads stay.
+				System.Threading.Thread.SetData(pdata, null);
 			}
 		}
 
@@ -267,13 +267,15 @@ namespace Crestron.CRPC
 					WriteToLogConditional(LogLevel.Verbose, "RPC-OUT {0}: {1}", clientTrans.ToString(), output);
 					clientTrans.Send(clientTrans.Encoding.GetBytes(output));
 					// Runs after Send so deferred actions happen once the reply is out; if
-					// serialization or sending throws, this call is skipped.
+					// serialization or sending throws, this call is skipped and the actions are
+					// dropped.
 					PerformPostProcessing();
 				}
 				catch (Exception e)
 				{
 					// upload transport isn't working probably
 					WriteToLogConditional(LogLevel.Error, "Caught exception during serialization: {0}", e.ToString());
+					System.Threading.Thread.SetData(System.Threading.Thread.GetNamedDataSlot("post-processing"), null);
 				}
 			}
 		}

@@ -84,6 +84,7 @@ namespace Crestron.CRPC
         public void Initialize(string Type)
         {
             _type = Type;
+            _transportlayertype = Type;
             // Until this runs, Clients returns null; calling it again replaces the list with an
             // empty one.
             _clients = new List<IClientTransportLayer>();

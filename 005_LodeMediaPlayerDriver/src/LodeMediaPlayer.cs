@@ -366,14 +366,14 @@ namespace LodeMediaPlayerDriver
 
         private void trackProgressChanged(object sender, TrackProgressEventArgs e)
         {
-            ElapsedSec = e.trackOffsetS;
-
             // Duration is updated before ElapsedSec is used for the next clamp, so a duration that
             // grows mid-track starts counting at once.
             if (TrackSec != e.trackDurationS)
             {
                 TrackSec = e.trackDurationS;
             }
+
+            ElapsedSec = e.trackOffsetS;
         }
 		
 		public void mute(ushort state)

@@ -196,10 +196,10 @@ namespace LodeMediaPlayerDriver
                         MP.getLodeClient().deleteQueueItem((ushort)item);
 
                     }
-                    else if (action == 3)
+                    else if (action == 3 && item > 0)
                     {
-                        // The destination is item - 1. At index 0 the ushort cast wraps to 65535,
-                        // and that value is sent as the destination.
+                        // The destination is item - 1; the first entry has nowhere to move up to,
+                        // so nothing is sent for it.
                         MP.getLodeClient().moveQueueItem((ushort)item, (ushort)(item - 1));
                     }
                     else if (action == 4)

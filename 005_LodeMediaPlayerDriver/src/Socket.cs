@@ -90,16 +90,16 @@ namespace LodeMediaPlayerDriver
             // buffer for the next read.
             int i = buffer.IndexOf("\r\n");
             String message = "";
-            // The test is "> 0", not ">= 0", so a buffer that starts with "\r\n" is never split
-            // and stays in the buffer.
-            while(i > 0) {
+            // A buffer that starts with "\r\n" holds an empty line, which is removed and not parsed.
+            while(i >= 0) {
                 message = buffer.Substring(0, i);
                 // Removes the message plus its two terminator characters, e.g. "~MUTE,A,1\r\n~VOL"
                 // leaves "~VOL".
                 buffer = buffer.Remove(0, i + 2);
                 // Runs on the receive thread, so every event handler reached from here also runs
                 // on it.
-                api.parseMessage(message);
+                if (i > 0)
+                    api.parseMessage(message);
                 i = buffer.IndexOf("\r\n");
             }
 
