@@ -13,7 +13,7 @@ namespace Host
 		private readonly object sync = new object();
 		private bool started;
 
-		/// <summary>Builds the 1.5.3 module (004), or the 1.5.2 one when version is "1.5.2".</summary>
+		/// <summary>Builds the 1.5.3 module, or the 1.5.2 one when version is "1.5.2".</summary>
 		public ModuleHost(string address, string port, string zoneName, string version = "1.5.3")
 		{
 			Version = version == "1.5.2" ? "1.5.2" : "1.5.3";
