@@ -119,7 +119,7 @@ namespace UserModule_LODE_MEDIA_PLAYER_DRIVER_1_5_2
 				__context__.SourceCodeLine = 84;
 				// Mute toggles against the last reported state, MUTEOUT, rather than a local flag.
 				// A press before any mute report sends the inverse of 0.
-				MP . mute ( ((ushort) ( Functions.Not( MUTEOUT  .Value ) ))) ; 
+				MP . mute ( Functions.Not( MUTEOUT  .Value ) ) ; 
 				
 				
 			}
@@ -442,7 +442,7 @@ namespace UserModule_LODE_MEDIA_PLAYER_DRIVER_1_5_2
 					__context__.SourceCodeLine = 184;
 					// Maps the player's 0–100 back to the analog scale. 50 becomes 32750, and 100
 					// becomes 65500, so full scale is never quite reached.
-					VOLUMEOUT . Value = (ushort) ( (Functions.Atoi( (CrestronString)E . volume ) * 655) ) ; 
+					VOLUMEOUT . Value = (ushort) ( (Functions.Atoi( E . volume ) * 655) ) ; 
 					}
 				
 				
