@@ -114,7 +114,7 @@ namespace UserModule_LODE_MEDIA_PLAYER_DRIVER_1_5_2
 			{
 			try
 			{
-				SignalEventArgs e = (SignalEventArgs)__EventInfo__;
+				SignalEventArgs __SignalEventArg__ = (SignalEventArgs)__EventInfo__;
 				SplusExecutionContext __context__ = SplusThreadStartCode(__EventInfo__);
 				__context__.SourceCodeLine = 84;
 				// Mute toggles against the last reported state, MUTEOUT, rather than a local flag.
@@ -135,7 +135,7 @@ namespace UserModule_LODE_MEDIA_PLAYER_DRIVER_1_5_2
 			{
 			try
 			{
-				SignalEventArgs e = (SignalEventArgs)__EventInfo__;
+				SignalEventArgs __SignalEventArg__ = (SignalEventArgs)__EventInfo__;
 				SplusExecutionContext __context__ = SplusThreadStartCode(__EventInfo__);
 				__context__.SourceCodeLine = 89;
 				// A refresh press asks MP to reconnect to the server.
@@ -155,7 +155,7 @@ namespace UserModule_LODE_MEDIA_PLAYER_DRIVER_1_5_2
 			{
 			try
 			{
-				SignalEventArgs e = (SignalEventArgs)__EventInfo__;
+				SignalEventArgs __SignalEventArg__ = (SignalEventArgs)__EventInfo__;
 				SplusExecutionContext __context__ = SplusThreadStartCode(__EventInfo__);
 				ushort LOCALVOL = 0;
 				
@@ -197,7 +197,7 @@ namespace UserModule_LODE_MEDIA_PLAYER_DRIVER_1_5_2
 			{
 			try
 			{
-				SignalEventArgs e = (SignalEventArgs)__EventInfo__;
+				SignalEventArgs __SignalEventArg__ = (SignalEventArgs)__EventInfo__;
 				SplusExecutionContext __context__ = SplusThreadStartCode(__EventInfo__);
 				ushort LOCALVOL = 0;
 				
@@ -239,7 +239,7 @@ namespace UserModule_LODE_MEDIA_PLAYER_DRIVER_1_5_2
 			{
 			try
 			{
-				SignalEventArgs e = (SignalEventArgs)__EventInfo__;
+				SignalEventArgs __SignalEventArg__ = (SignalEventArgs)__EventInfo__;
 				SplusExecutionContext __context__ = SplusThreadStartCode(__EventInfo__);
 				__context__.SourceCodeLine = 128;
 				// Removes this module's own zone, ZONENAME, from whatever group it currently
@@ -260,7 +260,7 @@ namespace UserModule_LODE_MEDIA_PLAYER_DRIVER_1_5_2
 			{
 			try
 			{
-				SignalEventArgs e = (SignalEventArgs)__EventInfo__;
+				SignalEventArgs __SignalEventArg__ = (SignalEventArgs)__EventInfo__;
 				SplusExecutionContext __context__ = SplusThreadStartCode(__EventInfo__);
 				__context__.SourceCodeLine = 133;
 				// Each change of ADDZONE sends its text as a zone to add. ADDZONE holds at most 50
@@ -281,7 +281,7 @@ namespace UserModule_LODE_MEDIA_PLAYER_DRIVER_1_5_2
 			{
 			try
 			{
-				SignalEventArgs e = (SignalEventArgs)__EventInfo__;
+				SignalEventArgs __SignalEventArg__ = (SignalEventArgs)__EventInfo__;
 				SplusExecutionContext __context__ = SplusThreadStartCode(__EventInfo__);
 				__context__.SourceCodeLine = 138;
 				// Direct level input on the 0–65535 scale, sent as 0–100. 65535 / 655 gives 100,
@@ -302,7 +302,7 @@ namespace UserModule_LODE_MEDIA_PLAYER_DRIVER_1_5_2
 			{
 			try
 			{
-				SignalEventArgs e = (SignalEventArgs)__EventInfo__;
+				SignalEventArgs __SignalEventArg__ = (SignalEventArgs)__EventInfo__;
 				SplusExecutionContext __context__ = SplusThreadStartCode(__EventInfo__);
 				__context__.SourceCodeLine = 143;
 				// Text from the player is logged, then handed to MP to be parsed.
@@ -325,7 +325,7 @@ namespace UserModule_LODE_MEDIA_PLAYER_DRIVER_1_5_2
 			{
 			try
 			{
-				SignalEventArgs e = (SignalEventArgs)__EventInfo__;
+				SignalEventArgs __SignalEventArg__ = (SignalEventArgs)__EventInfo__;
 				SplusExecutionContext __context__ = SplusThreadStartCode(__EventInfo__);
 				__context__.SourceCodeLine = 149;
 				// Raw API command text is passed through to the client unchanged.
