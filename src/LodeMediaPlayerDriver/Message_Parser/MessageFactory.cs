@@ -109,10 +109,10 @@ namespace LodeMediaPlayerDriver.Message_Parser
                     String id = item.nextAsString();
                     String title = item.nextAsString();
                     String artist = item.nextAsString();
-                    String album = item.nextAsString();
+                    String art = item.nextAsString();
                     item.nextAsStringArray();
                     
-                    QueueItem qi = new QueueItem(id, title, artist, album);
+                    QueueItem qi = new QueueItem(id, title, artist, art);
                     list.Add(qi);
                 }
 
@@ -286,27 +286,27 @@ namespace LodeMediaPlayerDriver.Message_Parser
         {
             try
             {
-                int sampleRate = 0;
+                int duration = 0;
                 string zone = parser.nextAsString();
+                string album = parser.nextAsString();
                 string artist = parser.nextAsString();
                 string title = parser.nextAsString();
-                string imageURI = parser.nextAsString();
-                string album = parser.nextAsString();
+                string albumArt = parser.nextAsString();
                 // Two unused fields are skipped; the order of the reads must match the server's
                 // field order.
                 parser.nextAsString();
                 parser.nextAsString();
-                string rate = parser.nextAsString();
-                string format = parser.nextAsString();
-                string currentQueueingPosition = parser.nextAsString();
+                string durationText = parser.nextAsString();
+                string source = parser.nextAsString();
+                string id = parser.nextAsString();
 
-                // An empty rate gives 0; any other text that is not a number throws, and then the
+                // An empty duration gives 0; any other text that is not a number throws, and then the
                 // method returns null.
-                if (rate != "")
+                if (durationText != "")
                 {
-                    sampleRate = int.Parse(rate);
+                    duration = int.Parse(durationText);
                 }
-                return new TrackEventArgs(zone, currentQueueingPosition, imageURI, artist, title, album, (ushort)sampleRate, format);
+                return new TrackEventArgs(zone, id, title, album, artist, albumArt, (ushort)duration, source);
             }
             catch (Exception e)
             {
@@ -319,9 +319,9 @@ namespace LodeMediaPlayerDriver.Message_Parser
         {
             try
             {
-                String zone = parser.nextAsString();
-                ushort index = (ushort) parser.nextAsInt();
-                ushort max = (ushort) parser.nextAsInt();
+                String parentId = parser.nextAsString();
+                ushort total = (ushort) parser.nextAsInt();
+                ushort count = (ushort) parser.nextAsInt();
 
                 List<BrowseItem> list = new List<BrowseItem>();
                 while (parser.hasNext())
@@ -329,16 +329,16 @@ namespace LodeMediaPlayerDriver.Message_Parser
                     MessageParser item = parser.nextAsArray();
                     String id = item.nextAsString();
                     String title = item.nextAsString();
-                    String image = item.nextAsString();
                     String details = item.nextAsString();
+                    String image = item.nextAsString();
 
                     String[] options = item.nextAsStringArray();
 
-                    BrowseItem browseItem = new BrowseItem(id, title, image, details, options);
+                    BrowseItem browseItem = new BrowseItem(id, title, details, image, options);
                     list.Add(browseItem);
                 }
 
-                return new BrowseEventArgs(zone, index, max, list.ToArray());
+                return new BrowseEventArgs(parentId, total, count, list.ToArray());
             }
             catch (Exception e)
             {
