@@ -41,7 +41,7 @@ namespace LodeMediaPlayerDriver
 
         public int currentItem;
         private bool isMenuAvailable;
-        private bool isBrowseIterupted = false;
+        private bool isBrowseInterrupted = false;
         #endregion
 
         #region Constructors
@@ -112,7 +112,7 @@ namespace LodeMediaPlayerDriver
             // Search pages are dropped when they found nothing, when their first item has an empty
             // id or when BackToTop has interrupted browsing. The header below indexes items[0], so
             // a response with a total above zero must carry at least one item.
-            if ((browse.total == 0 || browse.items[0].id == "") || isBrowseIterupted)
+            if ((browse.total == 0 || browse.items[0].id == "") || isBrowseInterrupted)
             {
                 return;
             }
@@ -182,7 +182,7 @@ namespace LodeMediaPlayerDriver
 
             else
             {
-                if(isBrowseIterupted)
+                if(isBrowseInterrupted)
                 {
                     return;
                 }
@@ -494,7 +494,7 @@ namespace LodeMediaPlayerDriver
         [CrpcMember("BackToTop")]
         public bool BackToTop()
         {
-            isBrowseIterupted = true;
+            isBrowseInterrupted = true;
             menuStack.Clear();
             
             menuStack.Push(1);
@@ -557,7 +557,7 @@ namespace LodeMediaPlayerDriver
                 Title = menuData.myMenu[currentMenuid].menuItems[currentItem].L1;
                 Subtitle = menuData.myMenu[currentMenuid].menuItems[currentItem].L2;
 
-                isBrowseIterupted = false;
+                isBrowseInterrupted = false;
                 isQueueShowing = false;
                 // Only responses whose parent id matches this id are accepted by processBrowse.
                 currentBrowseId = res;
@@ -587,7 +587,7 @@ namespace LodeMediaPlayerDriver
         [CrpcMember("Back")]
         public bool Back()
         {
-            isBrowseIterupted = false;
+            isBrowseInterrupted = false;
             // The root can never be popped, and Back returns false when already at the top.
             if (menuStack.Count > 1)
             {
@@ -643,7 +643,7 @@ namespace LodeMediaPlayerDriver
         [CrpcMember("Find")]
         public Dictionary<string, int> Find(string query)
         {
-            isBrowseIterupted = false;
+            isBrowseInterrupted = false;
             Dictionary<string, int> toReturn = new Dictionary<string, int>();
             toReturn.Add("item", 1);
 

@@ -145,7 +145,7 @@ namespace LodeMediaPlayerDriver
 			// the connect is lost.
 			lodeClient.fireConnetionChangedEvent += new LodeClient.ConnectionChangedHandler(lodeConnectionChanged);
 			lodeClient.fireTrackChangedEvent += new LodeClient.TrackChangedHandler(lodeTrackChanged);
-            lodeClient.fireNextTrackChangedEvent += new LodeClient.NextTrackChangedHandler(nexTrackChanged);
+            lodeClient.fireNextTrackChangedEvent += new LodeClient.NextTrackChangedHandler(nextTrackChanged);
             lodeClient.fireTrackProgressChangedEvent += new LodeClient.TrackProgressChangedHandler(trackProgressChanged);
             lodeClient.fireTransportChangedEvent += new LodeClient.TransportChangedHandler(transportChanged);
             lodeClient.fireCurrentZoneChangedEvent += new LodeClient.CurrentZoneChangedHandler(currentZoneChanged);
@@ -274,7 +274,7 @@ namespace LodeMediaPlayerDriver
             lodeClient.setVolume(vol);
         }
 
-        private void nexTrackChanged(object sender, NextTrackEventArgs e)
+        private void nextTrackChanged(object sender, NextTrackEventArgs e)
         {
             // An empty title clears the line rather than showing "Next: " alone.
             if (e.trackTitle != "")
