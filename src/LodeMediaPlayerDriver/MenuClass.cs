@@ -34,7 +34,7 @@ namespace LodeMediaPlayerDriver
         public const int DROP = (int)MenuType.PlayableFavourite;
         public const int DROP_FAVS = (int)MenuType.PlayableQueueableFavourite;
         public const int PLAYLIST_FAVS = (int)MenuType.PlayableQueueableFavouriteablePlaylist;
-        public const int SEARCH_CRITERIA = (int)MenuType.QueueOptions;
+        public const int QUEUE_OPTIONS = (int)MenuType.QueueOptions;
 
         public string NowPlayingL1;
         public string NowPlayingL2;

@@ -157,7 +157,7 @@ namespace LodeMediaPlayerDriver
                     break;
 
 
-                case TextLinesClass.SEARCH_CRITERIA:
+                case TextLinesClass.QUEUE_OPTIONS:
                     m.text = t.L1 + "\n" + t.L2;
 
                     m.timeoutSec = 10;
@@ -339,7 +339,7 @@ namespace LodeMediaPlayerDriver
 
                     }
                     break;
-                case TextLinesClass.SEARCH_CRITERIA:
+                case TextLinesClass.QUEUE_OPTIONS:
                     if (action == 1)
                     {
                         MP.getLodeClient().clearQueue();
