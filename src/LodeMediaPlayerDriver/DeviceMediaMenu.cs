@@ -334,31 +334,31 @@ namespace LodeMediaPlayerDriver
             // containers with no flags set, keep the default menuType.
             if (newCueItem.isPlayable && !newCueItem.isQueueable  && !newCueItem.isFavouriteable && !newCueItem.isFavourite && !newCueItem.isPlaylist)
             {
-                newCueItem.menuType = 2;
+                newCueItem.menuType = TextLinesClass.TRACK;
             }
             else if (newCueItem.isPlayable && newCueItem.isQueueable && !newCueItem.isFavouriteable && !newCueItem.isFavourite && !newCueItem.isPlaylist) 
             {
-                newCueItem.menuType = 4;
+                newCueItem.menuType = TextLinesClass.ALBUM;
             }
             else if (newCueItem.isPlayable && !newCueItem.isQueueable && newCueItem.isFavouriteable && !newCueItem.isFavourite && !newCueItem.isPlaylist) 
             {
-                newCueItem.menuType = 5;
+                newCueItem.menuType = TextLinesClass.ARTIST;
             }
             else if (newCueItem.isPlayable && !newCueItem.isQueueable && !newCueItem.isFavouriteable && newCueItem.isFavourite && !newCueItem.isPlaylist) 
             {
-                newCueItem.menuType = 7;
+                newCueItem.menuType = TextLinesClass.DROP;
             }
             else if (newCueItem.isPlayable && newCueItem.isQueueable && newCueItem.isFavouriteable && !newCueItem.isFavourite && !newCueItem.isPlaylist) 
             {
-                newCueItem.menuType = 6;
+                newCueItem.menuType = TextLinesClass.ALBUM_FAVS;
             }
             else if (newCueItem.isPlayable && newCueItem.isQueueable && newCueItem.isFavourite && !newCueItem.isPlaylist)
             {
-                newCueItem.menuType = 8;
+                newCueItem.menuType = TextLinesClass.DROP_FAVS;
             }
             else if (newCueItem.isPlaylist)
             {
-                newCueItem.menuType = 3;
+                newCueItem.menuType = TextLinesClass.PLAYLIST;
             }
            
             return newCueItem;
@@ -704,7 +704,7 @@ namespace LodeMediaPlayerDriver
            
             TextLinesClass o =  new TextLinesClass();
             o.L1 = "Queue Options";
-            o.menuType = 10; 
+            o.menuType = TextLinesClass.QUEUE_OPTIONS; 
             
             
             MenuStatusMsg newStatusMenu = MenuStatusMsgFactory.getMenu(o);
@@ -736,7 +736,7 @@ namespace LodeMediaPlayerDriver
             if (isQueueOptionsShowing)
             {
                 TextLinesClass o = new TextLinesClass();
-                o.menuType = 10;
+                o.menuType = TextLinesClass.QUEUE_OPTIONS;
                 MenuStatusMsgFactory.doActionForItem(o, id, currentItem, this, MP);
             }
             else if (isSavePlaylistShowing)

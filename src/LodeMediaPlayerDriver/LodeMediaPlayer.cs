@@ -489,7 +489,7 @@ namespace LodeMediaPlayerDriver
 			menuItem.isQueueItem = true;
 			// Items are tagged as queue items with menu type 1 so the menus can tell them from
 			// browse results.
-			menuItem.menuType = 1;
+			menuItem.menuType = TextLinesClass.PLAYER_QUEUE;
 			
 			return menuItem;
 		}
