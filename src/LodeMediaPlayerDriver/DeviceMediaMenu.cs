@@ -63,9 +63,9 @@ namespace LodeMediaPlayerDriver
         }
         #endregion
 
-        public void InitializeMenu(LodeMediaPlayer lMP, BrowseEventArgs browse)
+        public void InitializeMenu(LodeMediaPlayer player, BrowseEventArgs browse)
         {
-            MP = lMP;
+            MP = player;
             StatusMsgMenu = null;
             processBrowse(browse);
         }
@@ -623,11 +623,11 @@ namespace LodeMediaPlayerDriver
             List<MenuItem> toReturn = new List<MenuItem>();
             for (int i = start_idx; i < end_idx; i++)
             {
-                MenuItem temp = new MenuItem();
-                temp.L1 = menuData.myMenu[currentMenuid].menuItems[i].L1;
-                temp.L2 = menuData.myMenu[currentMenuid].menuItems[i].L2;
-                temp.URL = menuData.myMenu[currentMenuid].menuItems[i].icon;
-                toReturn.Add(temp);
+                MenuItem menuItem = new MenuItem();
+                menuItem.L1 = menuData.myMenu[currentMenuid].menuItems[i].L1;
+                menuItem.L2 = menuData.myMenu[currentMenuid].menuItems[i].L2;
+                menuItem.URL = menuData.myMenu[currentMenuid].menuItems[i].icon;
+                toReturn.Add(menuItem);
             }
 
             // A multi-item fetch clears the busy state after the response has been sent, through
@@ -702,12 +702,12 @@ namespace LodeMediaPlayerDriver
         public bool Advanced()
         {
            
-            TextLinesClass o =  new TextLinesClass();
-            o.L1 = "Queue Options";
-            o.menuType = TextLinesClass.QUEUE_OPTIONS; 
+            TextLinesClass queueOptions =  new TextLinesClass();
+            queueOptions.L1 = "Queue Options";
+            queueOptions.menuType = TextLinesClass.QUEUE_OPTIONS; 
             
             
-            MenuStatusMsg newStatusMenu = MenuStatusMsgFactory.getMenu(o);
+            MenuStatusMsg newStatusMenu = MenuStatusMsgFactory.getMenu(queueOptions);
             StatusMsgMenu = newStatusMenu;
             TriggerStatusMsgMenuChangedEvent(newStatusMenu);
             isQueueOptionsShowing = true;
@@ -735,9 +735,9 @@ namespace LodeMediaPlayerDriver
             //this should be a status menu response
             if (isQueueOptionsShowing)
             {
-                TextLinesClass o = new TextLinesClass();
-                o.menuType = TextLinesClass.QUEUE_OPTIONS;
-                MenuStatusMsgFactory.doActionForItem(o, id, currentItem, this, MP);
+                TextLinesClass queueOptions = new TextLinesClass();
+                queueOptions.menuType = TextLinesClass.QUEUE_OPTIONS;
+                MenuStatusMsgFactory.doActionForItem(queueOptions, id, currentItem, this, MP);
             }
             else if (isSavePlaylistShowing)
             {
@@ -749,8 +749,8 @@ namespace LodeMediaPlayerDriver
             else
             {
                 int currentMenuId = menuStack.Peek();
-                TextLinesClass t = menuData.myMenu[currentMenuId].menuItems[currentItem];
-                MenuStatusMsgFactory.doActionForItem(t, id, currentItem, this, MP);
+                TextLinesClass selectedItem = menuData.myMenu[currentMenuId].menuItems[currentItem];
+                MenuStatusMsgFactory.doActionForItem(selectedItem, id, currentItem, this, MP);
             }
             StatusMsgMenu = null;
             TriggerStatusMsgMenuChangedEvent(StatusMsgMenu);

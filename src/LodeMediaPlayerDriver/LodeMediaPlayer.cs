@@ -383,13 +383,13 @@ namespace LodeMediaPlayerDriver
 		
 		public void registerBrowseRequest(string id, DeviceMediaMenu menu)
 		{
-			DeviceMediaMenu _outMenu;
+			DeviceMediaMenu existingMenu;
 			
 			// Only the first menu to ask for an id is kept; a second menu asking for the same id
 			// before the reply comes gets no answer.
-			bool newValue = browseRequests.TryGetValue(id, out _outMenu);
+			bool alreadyRequested = browseRequests.TryGetValue(id, out existingMenu);
 			
-			if(!newValue)
+			if(!alreadyRequested)
 			{
 				browseRequests.Add(id,menu);
 			}
@@ -433,15 +433,15 @@ namespace LodeMediaPlayerDriver
 
 			CrestronConsole.PrintLine("Received browse for: {0}", e.parentId);
 			
-			DeviceMediaMenu _outMenu;
-			bool values = browseRequests.TryGetValue(e.parentId, out _outMenu);
-			if(values)
+			DeviceMediaMenu requestingMenu;
+			bool requested = browseRequests.TryGetValue(e.parentId, out requestingMenu);
+			if(requested)
 			{
 				// The request is removed before processing, so each reply serves one pending menu,
 				// and a later browse of the same id registers again.
 				browseRequests.Remove(e.parentId);
 				CrestronConsole.PrintLine("Found the requesting menu, will process");
-				_outMenu.processBrowse(e);
+				requestingMenu.processBrowse(e);
 				TriggerBusyEvent(0,0);
 			}
 		}
@@ -562,11 +562,11 @@ namespace LodeMediaPlayerDriver
 
 		public void TriggerBusyEvent(int state, int timeoutval)
 		{
-			bool val;
+			bool busyState;
 			
 			// Any state other than 1 counts as off; the timeout is passed through as it is.
-			val = state == 1 ? true : false;
-			Busy.on = val;
+			busyState = state == 1 ? true : false;
+			Busy.on = busyState;
 			Busy.timeoutSec = timeoutval;
 			if( BusyChanged != null )
 			{
@@ -595,13 +595,13 @@ namespace LodeMediaPlayerDriver
 		
 		public void TriggerStatusMsgEvent(string text, int timeoutSec, string userInputRequired, int show)
 		{
-			bool val;
+			bool shown;
 			
-			val = show == 1 ? true : false;
+			shown = show == 1 ? true : false;
 			StatusMsg.text = text;
 			StatusMsg.timeoutSec = timeoutSec;
 			StatusMsg.userInputRequired = userInputRequired;
-			StatusMsg.show = val;
+			StatusMsg.show = shown;
 			StatusMsg.initialUserInput = "";
 			StatusMsg.localExit = false;
 			// The array is sized from the button collection each time, so the items always match
@@ -614,7 +614,7 @@ namespace LodeMediaPlayerDriver
 			
 			if( StatusMsgChanged != null)
 			{
-				MediaPlayerStatusMsgEventArgs statusmsgevent = new MediaPlayerStatusMsgEventArgs(text, timeoutSec, userInputRequired, "", val, StatusMsgButton.AllElements, false);
+				MediaPlayerStatusMsgEventArgs statusmsgevent = new MediaPlayerStatusMsgEventArgs(text, timeoutSec, userInputRequired, "", shown, StatusMsgButton.AllElements, false);
 				StatusMsgChanged(this, statusmsgevent);
 			}
 

@@ -112,15 +112,15 @@ namespace LodeMediaPlayerDriver.Message_Parser
         {
             // An empty array yields an empty string[]. Every element comes back as raw text,
             // including any nested array.
-            List<String> l = new List<String>();
+            List<String> items = new List<String>();
             try
             {
                 MessageParser mp = this.nextAsArray();
                 while(mp.hasNext())
                 {
-                    l.Add(mp.nextAsString());
+                    items.Add(mp.nextAsString());
                 }
-                return l.ToArray();
+                return items.ToArray();
 
             }
             catch
