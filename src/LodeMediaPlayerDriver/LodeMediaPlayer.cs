@@ -460,7 +460,7 @@ namespace LodeMediaPlayerDriver
                 
             for( int i=0; i < mediaMenuList.Count; i++ )
             {
-                DeviceMediaMenu m = (DeviceMediaMenu)mediaMenuList[i];
+                DeviceMediaMenu m = mediaMenuList[i];
                 // Only menus showing the queue are refreshed; others read it through getQueue when
                 // they open it.
                 if( m.isQueueShowing )

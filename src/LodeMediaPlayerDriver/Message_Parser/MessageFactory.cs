@@ -249,12 +249,12 @@ namespace LodeMediaPlayerDriver.Message_Parser
                 int progress = 0;
                 // A zero total would divide by zero, so progress stays 0 when the duration is
                 // unknown.
-                if (Convert.ToInt32(total) > 0)
+                if (total > 0)
                 {
                     // Scales to the full ushort range, e.g. offset 60 of total 240 gives 65535 *
                     // 60 / 240 = 16383. The multiply is done in int and overflows once the offset
                     // is above about 32768.
-                    progress = 65535 * Convert.ToInt32(offset) / Convert.ToInt32(total);
+                    progress = 65535 * offset / total;
                 }
 
                 return new TrackProgressEventArgs(zone, trackOffset, trackDuration, trackToGo, (ushort)progress, (ushort)offset, (ushort)total);
