@@ -152,14 +152,12 @@ namespace LodeMediaPlayerDriver
 
             for (int i = 0; i < browse.items.Length; i++)
             {
-                TextLinesClass temp = buildBrowseMenuItem(browse.items[i]);
-                currentMenu.menuItems.Add(temp);
+                currentMenu.menuItems.Add(buildBrowseMenuItem(browse.items[i]));
             }
             
             ItemCnt = currentMenu.menuItems.Count;
             
-            string [] searchSpecFunctions = new string[3] { "Find", "QuickList", "BackToTop" };
-            SetListSpecificFunctions(searchSpecFunctions);
+            SetListSpecificFunctions(new string[3] { "Find", "QuickList", "BackToTop" });
             // Level is assigned to itself so that its setter puts the value into the pending state
             // dictionary for the next state change.
             Level = Level;
@@ -278,8 +276,7 @@ namespace LodeMediaPlayerDriver
                 */
                 for (int i = 0; i < browse.items.Length; i++)
                 {
-                    TextLinesClass temp = buildBrowseMenuItem(browse.items[i]);
-                    currentMenu.menuItems.Add(temp);
+                    currentMenu.menuItems.Add(buildBrowseMenuItem(browse.items[i]));
                 }
 
                 SetListSpecificFunctions(new string[3] { "Find", "QuickList", "BackToTop" });	        
@@ -396,8 +393,7 @@ namespace LodeMediaPlayerDriver
             {
                 if (stateChanged != null)
                 {
-                    MenuStateChangedEventArgs mse = new MenuStateChangedEventArgs(menuDictionary);
-                    stateChanged(this, mse);
+                    stateChanged(this, new MenuStateChangedEventArgs(menuDictionary));
                     menuDictionary.Clear();
                 }
             }
@@ -424,8 +420,7 @@ namespace LodeMediaPlayerDriver
         {
             if (listChanged != null)
             {
-                MenuUpdateEventArgs mue = new MenuUpdateEventArgs(item, count);
-                listChanged(this, mue);
+                listChanged(this, new MenuUpdateEventArgs(item, count));
             }
         }
 
@@ -435,8 +430,7 @@ namespace LodeMediaPlayerDriver
             {
 
                 
-                MenuClearEventArgs mce = new MenuClearEventArgs();
-                clearChanged(this, mce);
+                clearChanged(this, new MenuClearEventArgs());
             }
         }
 
@@ -446,8 +440,7 @@ namespace LodeMediaPlayerDriver
             {
                 // A null message (the prompt was answered) goes out as an empty, hidden one.
                 menuStatusMsg = menuStatusMsg ?? new MenuStatusMsg();
-                MenuStatusMsgEventArgs mse = new MenuStatusMsgEventArgs(menuStatusMsg.text, menuStatusMsg.timeoutSec, menuStatusMsg.userInputRequired, menuStatusMsg.initialUserInput, menuStatusMsg.show, menuStatusMsg.textForItems, menuStatusMsg.localExit);
-                statusMsgMenuChanged(this, mse);
+                statusMsgMenuChanged(this, new MenuStatusMsgEventArgs(menuStatusMsg.text, menuStatusMsg.timeoutSec, menuStatusMsg.userInputRequired, menuStatusMsg.initialUserInput, menuStatusMsg.show, menuStatusMsg.textForItems, menuStatusMsg.localExit));
             }
         }
         #endregion

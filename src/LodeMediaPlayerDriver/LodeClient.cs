@@ -68,8 +68,7 @@ namespace LodeMediaPlayerDriver
             if (zone != null)
             {
                 api.setZone(zone);
-                CurrentZoneEventArgs a = new CurrentZoneEventArgs(zone);
-                this.currentZoneChanged(a);
+                this.currentZoneChanged(new CurrentZoneEventArgs(zone));
             }
         }
 

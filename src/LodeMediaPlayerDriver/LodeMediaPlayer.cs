@@ -454,8 +454,7 @@ namespace LodeMediaPlayerDriver
 			
 			for(int i=0; i<e.items.Length; i++)
 			{
-				TextLinesClass menuItem = buildQueueMenuItem(e.items[i]);
-				queue.menuItems.Add(menuItem);
+				queue.menuItems.Add(buildQueueMenuItem(e.items[i]));
 			}
                 
             for( int i=0; i < mediaMenuList.Count; i++ )
@@ -514,8 +513,7 @@ namespace LodeMediaPlayerDriver
 			// Outgoing CRPC data is dropped when no MessageOut delegate has been set.
 			if( MessageOut != null )
 			{
-				SimplSharpString ourString = new SimplSharpString(stream);
-				MessageOut(ourString);
+				MessageOut(new SimplSharpString(stream));
 			}
 		}
 		
@@ -570,8 +568,7 @@ namespace LodeMediaPlayerDriver
 			Busy.timeoutSec = timeoutval;
 			if( BusyChanged != null )
 			{
-				MediaPlayerBusyEventArgs busyevent = new MediaPlayerBusyEventArgs(state == 1 ? true : false,timeoutval);
-				BusyChanged(this, busyevent);
+				BusyChanged(this, new MediaPlayerBusyEventArgs(state == 1 ? true : false,timeoutval));
 			}
 		}
 		
@@ -583,8 +580,7 @@ namespace LodeMediaPlayerDriver
 				// while no StateChanged handler is attached pile up and are sent together with the
 				// next change.
 				if( StateChanged != null && _mediaplayerDictionary.Count > 0  ) {
-					MediaPlayerStateChangedEventArgs stateevent = new MediaPlayerStateChangedEventArgs(_mediaplayerDictionary);
-					StateChanged(this, stateevent);
+					StateChanged(this, new MediaPlayerStateChangedEventArgs(_mediaplayerDictionary));
 					// Clearing inside the lock after sending means each queued value is published
 					// once; a setter that runs later starts a new batch.
 					_mediaplayerDictionary.Clear();
@@ -614,8 +610,7 @@ namespace LodeMediaPlayerDriver
 			
 			if( StatusMsgChanged != null)
 			{
-				MediaPlayerStatusMsgEventArgs statusmsgevent = new MediaPlayerStatusMsgEventArgs(text, timeoutSec, userInputRequired, "", shown, StatusMsgButton.AllElements, false);
-				StatusMsgChanged(this, statusmsgevent);
+				StatusMsgChanged(this, new MediaPlayerStatusMsgEventArgs(text, timeoutSec, userInputRequired, "", shown, StatusMsgButton.AllElements, false));
 			}
 
 		} 		

@@ -63,8 +63,7 @@ namespace LodeMediaPlayerDriver.Message_Parser
                     string display = parser.nextAsString();
                     string[] options = parser.nextAsStringArray();
 
-                    SearchCriteriaItem item = new SearchCriteriaItem(name, display, options);
-                    list.Add(item);
+                    list.Add(new SearchCriteriaItem(name, display, options));
                 }
 
                 return new SearchCriteriaEventArgs(list.ToArray());
@@ -112,8 +111,7 @@ namespace LodeMediaPlayerDriver.Message_Parser
                     String art = item.nextAsString();
                     item.nextAsStringArray();
                     
-                    QueueItem qi = new QueueItem(id, title, artist, art);
-                    list.Add(qi);
+                    list.Add(new QueueItem(id, title, artist, art));
                 }
 
                 // A total above 65535 wraps when cast to ushort.
@@ -334,8 +332,7 @@ namespace LodeMediaPlayerDriver.Message_Parser
 
                     String[] options = item.nextAsStringArray();
 
-                    BrowseItem browseItem = new BrowseItem(id, title, details, image, options);
-                    list.Add(browseItem);
+                    list.Add(new BrowseItem(id, title, details, image, options));
                 }
 
                 return new BrowseEventArgs(parentId, total, count, list.ToArray());

@@ -142,8 +142,7 @@ namespace LodeMediaPlayerDriver.Message_Parser
             }
             try
             {
-                Token t = lexer.next();
-                return t;
+                return lexer.next();
             }
             catch
             {
