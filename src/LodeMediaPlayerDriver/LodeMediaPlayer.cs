@@ -1158,7 +1158,7 @@ namespace LodeMediaPlayerDriver
             get { return this._mediaReady; }
             set
             {
-                // Set true on connect; the shown code never sets it back to false on disconnect.
+                // Set true on connect; nothing sets it back to false on disconnect.
                 this._mediaReady = value;
                 using (XLock lck = new XLock(_mediaPlayerDictionarySync))
                 {
