@@ -406,12 +406,12 @@ namespace LodeMediaPlayerDriver
             {
                 // Only 1 means busy; any other value clears the busy flag.
                 bool busyState = state == 1 ? true : false;
-                MenuBusyEventArgs mle = new MenuBusyEventArgs(busyState, timeoutval);
+                MenuBusyEventArgs busyEvent = new MenuBusyEventArgs(busyState, timeoutval);
 
                 Busy.on = busyState;
                 Busy.timeoutSec = timeoutval;
 
-                busyChanged(this, mle);
+                busyChanged(this, busyEvent);
 
             }
         }
