@@ -35,7 +35,7 @@ namespace Crestron.CRPC
             {
                 if (_evParam != "ObjectDirectoryChanged")
                 {
-                    throw new CrpcJsonException((int)CrpcConstants.JsonRpc2Errors.INVALID_PARAMS,
+                    throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS,
                         $"Unknown event {_evParam} for Crpc.DeregisterEvent", null);
 
                 }
@@ -43,7 +43,7 @@ namespace Crestron.CRPC
             }
             else
             {
-                throw new CrpcJsonException((int)CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, "The ev parameter is required for DeregisterEvent", null);
+                throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, "The ev parameter is required for DeregisterEvent", null);
             }
         }
 

@@ -36,7 +36,7 @@ namespace Crestron.CRPC
             // invalid-params error goes back instead.
             if(!CrpcUtility.GetStringParameter(_jsonMethod.parameters, "object", out _objectName))
             {
-                throw new CrpcJsonException((int)CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, "The object parameter is required for Crpc.GetMembers", null);
+                throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, "The object parameter is required for Crpc.GetMembers", null);
             }
         }
 

@@ -331,10 +331,10 @@ namespace Crestron.CRPC
 				// data, using the request id.
 				switch (e.code)
 				{
-					case (int)CrpcConstants.JsonRpc2Errors.PARSE_ERROR:
+					case CrpcConstants.JsonRpc2Errors.PARSE_ERROR:
 						WriteToLogConditional(LogLevel.Error, "JSON parse error: {0}", e.exceptionmsg);
 						break;
-					case (int)CrpcConstants.JsonRpc2Errors.INVALID_REQUEST:
+					case CrpcConstants.JsonRpc2Errors.INVALID_REQUEST:
 						WriteToLogConditional(LogLevel.Error, "Invalid request exception: {0}", e.exceptionmsg);
 						break;
 					default:

@@ -19,7 +19,7 @@ namespace Crestron.CRPC
 			// JSON -> DateTime
 			if (src == null)
 				throw new CrpcJsonException(
-					(int)CrpcConstants.JsonRpc2Errors.INVALID_PARAMS,
+					CrpcConstants.JsonRpc2Errors.INVALID_PARAMS,
 					string.Format("The value for parameter {0} is null", ParameterName),
 					null);
 

@@ -14,7 +14,7 @@ namespace Crestron.CRPC
         public override object PerformCast(object src)
         {
             if (src == null)
-                throw new CrpcJsonException((int)CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, string.Format("The value for parameter {0} is null", ParameterName), null);
+                throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, string.Format("The value for parameter {0} is null", ParameterName), null);
 
             // This is an unboxing cast, so it succeeds only when src is a boxed double.
             double srcDouble = (double)src;
@@ -28,7 +28,7 @@ namespace Crestron.CRPC
                 return val;
             }
 
-            throw new CrpcJsonException((int)CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, string.Format("The parameter value for {0} is out of range", ParameterName), null);
+            throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, string.Format("The parameter value for {0} is out of range", ParameterName), null);
         }
     }
 }
