@@ -62,13 +62,13 @@ namespace Crestron.CRPC
 						o[_propertyName] = result;
 						return new JSONRPCResponse(o, null, _jsonMethod.id);
 					} else {
-						error = new JSONRPCError(-32001, string.Format("The requested property {0} cannot be read", _propertyName));
+						error = new JSONRPCError(CrpcConstants.JsonRpc2Errors.IMPL_SERVER_PROPERTY_NOT_AVAILABLE, string.Format("The requested property {0} cannot be read", _propertyName));
 					}
 				} else {
-					error = new JSONRPCError(-32001, string.Format("The requested property {0} was not found", _propertyName));
+					error = new JSONRPCError(CrpcConstants.JsonRpc2Errors.IMPL_SERVER_PROPERTY_NOT_AVAILABLE, string.Format("The requested property {0} was not found", _propertyName));
 				}
 			} else {
-				error = new JSONRPCError(-32002, string.Format("The requested object {0} was not found", _objectName));
+				error = new JSONRPCError(CrpcConstants.JsonRpc2Errors.IMPL_SERVER_OBJECT_NOT_FOUND, string.Format("The requested object {0} was not found", _objectName));
 			}
 			return new JSONRPCResponse(null, error, _jsonMethod.id);
 		}

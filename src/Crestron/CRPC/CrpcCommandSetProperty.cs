@@ -114,13 +114,13 @@ namespace Crestron.CRPC
 				else
 				{
 					// Both failures share code -32001 and differ only in their message.
-					err = new JSONRPCError(-32001, string.Format("The requested property {0} cannot be written", _propertyName));
+					err = new JSONRPCError(CrpcConstants.JsonRpc2Errors.IMPL_SERVER_PROPERTY_NOT_AVAILABLE, string.Format("The requested property {0} cannot be written", _propertyName));
 				}
             }
             else
             {
                 // Failed to find property so create a JSON-RPC error response
-                err = new JSONRPCError(-32001, string.Format("The requested property {0} was not found", _propertyName)); ;
+                err = new JSONRPCError(CrpcConstants.JsonRpc2Errors.IMPL_SERVER_PROPERTY_NOT_AVAILABLE, string.Format("The requested property {0} was not found", _propertyName)); ;
 			}
 
 			// Property not found or not writable

@@ -205,7 +205,7 @@ namespace Crestron.CRPC
         {
             // Assert the passed value is in range (0, UInt32.MaxValue)
             if (src == null)
-                throw new CrpcJsonException(-32602, string.Format("The value for parameter {0} is null", ParameterName), null);
+                throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, string.Format("The value for parameter {0} is null", ParameterName), null);
 
             // The unbox requires src to be a boxed long exactly; any other boxed type, such as int
             // or double, throws InvalidCastException instead of the -32602 error.
@@ -214,7 +214,7 @@ namespace Crestron.CRPC
             // Example: 4294967295 passes and becomes uint.MaxValue, while 4294967296 or -1 fails
             // with -32602.
             if(l<0 || l>UInt32.MaxValue)
-                throw new CrpcJsonException(-32602, string.Format("The parameter value for {0} is out of range", ParameterName), null);
+                throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, string.Format("The parameter value for {0} is out of range", ParameterName), null);
 
             return (uint)l;
         }
@@ -227,13 +227,13 @@ namespace Crestron.CRPC
         public override object PerformCast(object src)
         {
             if (src == null)
-                throw new CrpcJsonException(-32602, string.Format("The value for parameter {0} is null", ParameterName), null);
+                throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, string.Format("The value for parameter {0} is null", ParameterName), null);
 
             // Same unbox requirement as the UInt32 caster: src must be a boxed long.
             var l = (long)src;
 
             if (l < 0)
-                throw new CrpcJsonException(-32602, string.Format("The parameter value for {0} is out of range", ParameterName), null);
+                throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, string.Format("The parameter value for {0} is out of range", ParameterName), null);
 
             return (ulong)l;
         }
@@ -247,13 +247,13 @@ namespace Crestron.CRPC
         {
             // Assert the passed value is in range (0, Byte.MaxValue)
             if (src == null)
-                throw new CrpcJsonException(-32602, string.Format("The value for parameter {0} is null", ParameterName), null);
+                throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, string.Format("The value for parameter {0} is null", ParameterName), null);
 
             var l = (long)src;
 
             // Example: 255 becomes byte 255, while 256 or -1 fails with -32602.
             if (l < 0 || l > Byte.MaxValue)
-                throw new CrpcJsonException(-32602, string.Format("The parameter value for {0} is out of range", ParameterName), null);
+                throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, string.Format("The parameter value for {0} is out of range", ParameterName), null);
 
             return (Byte)l;
         }

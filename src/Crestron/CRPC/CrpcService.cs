@@ -350,7 +350,7 @@ namespace Crestron.CRPC
 				string emsg = e.ToString();
 				// -32603 is the JSON-RPC internal error code; the full exception text goes in the
 				// error data.
-				var error = new JSONRPCError(-32603, "An unexpected error has occurred", emsg);
+				var error = new JSONRPCError(CrpcConstants.JsonRpc2Errors.INTERNAL_ERROR, "An unexpected error has occurred", emsg);
 				response = new JSONRPCResponse(null, error, id);
 				WriteToLogConditional(LogLevel.Error, "Caught exception returned to client: {0}", e.ToString());
 			}
