@@ -26,7 +26,7 @@ namespace Crestron.CRPC
 			long l = (long)src;
 			// For example 300 becomes the ushort 300, while -1 or 70000 fall outside 0..65535 and
 			// are rejected.
-			if ((l >= 0) && (l <= 65535)) {
+			if ((l >= 0) && (l <= ushort.MaxValue)) {
 				ushort u = (ushort)l;
 				return u;
 			}

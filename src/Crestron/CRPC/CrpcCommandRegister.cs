@@ -90,7 +90,7 @@ namespace Crestron.CRPC
 			// CheckParameters has already refused a uuid that is not in a recognised Guid format.
 			Guid id = new Guid(_uuid);
 			CrpcDirectory client = new CrpcDirectory();
-			client.Initialize(_name, "1.0", id, _maxPacket);
+			client.Initialize(_name, CrpcConstants.CrpcServiceConstants.CRPC_VERSION, id, _maxPacket);
 			_crpcService.AddClient(client);
 			JSONRPCRegisterResult jsonResult = new JSONRPCRegisterResult(_crpcService.Version, _crpcService.Name, _crpcService.Id.ToString(), _crpcService.MaxPacketSize, "UTF-8", "JSON");
 			foreach (IServerTransportLayer i in _crpcService.ServerTransports) {

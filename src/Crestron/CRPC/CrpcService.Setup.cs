@@ -82,7 +82,7 @@ namespace Crestron.CRPC
 				var d = (CrpcDirectory)_directory;
 				// The cast succeeds because the field is always assigned a CrpcDirectory in its
 				// initializer.
-				d.Initialize(name, "1.0", guid, 65536);
+				d.Initialize(name, CrpcConstants.CrpcServiceConstants.CRPC_VERSION, guid, CrpcConstants.CrpcServiceConstants.MAX_PACKET_SIZE);
 			}
 		}
 

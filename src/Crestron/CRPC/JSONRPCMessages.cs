@@ -20,7 +20,7 @@ namespace Crestron.CRPC
 
         public JSONRPCMethod(string methodname, Dictionary<string, object> param, int Id)
         {
-            jsonrpc = "2.0";
+            jsonrpc = CrpcConstants.JSONRPC.JSONRPC_VERSION;
             method = methodname;
             parameters = param;
             id = Id;
@@ -37,7 +37,7 @@ namespace Crestron.CRPC
 
         public JSONRPCEvent(string Object, JSONRPCEventParams param, int Id)
         {
-            jsonrpc = "2.0";
+            jsonrpc = CrpcConstants.JSONRPC.JSONRPC_VERSION;
             // The notification method is the object name followed by ".Event"; for example, object
             // "Crpc" gives "Crpc.Event".
             method = Object + ".Event";

@@ -15,7 +15,7 @@ namespace Crestron.CRPC.Common
 
 		public JSONRPCResponse(object res, JSONRPCError err, int Id)
 		{
-			jsonrpc = "2.0";
+			jsonrpc = CrpcConstants.JSONRPC.JSONRPC_VERSION;
 			result = res;
 			error = err;
 			id = Id;
