@@ -27,8 +27,7 @@ namespace Crestron.CRPC
 			// For example 300 becomes the ushort 300, while -1 or 70000 fall outside 0..65535 and
 			// are rejected.
 			if ((l >= 0) && (l <= ushort.MaxValue)) {
-				ushort u = (ushort)l;
-				return u;
+				return (ushort)l;
 			}
 			throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, string.Format("The parameter value for {0} is out of range", base.ParameterName));
 		}
@@ -51,8 +50,7 @@ namespace Crestron.CRPC
 			long l = (long)src;
 			// Example: 3000000000 exceeds int.MaxValue and is rejected.
 			if ((l >= int.MinValue) && (l <= int.MaxValue)) {
-				int i = (int)l;
-				return i;
+				return (int)l;
 			}
 			throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, string.Format("The parameter value for {0} is out of range", base.ParameterName));
 		}

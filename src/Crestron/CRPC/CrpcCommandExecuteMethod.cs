@@ -54,7 +54,6 @@ namespace Crestron.CRPC
 
 		private JSONRPCResponse HandleCrpcMethodInvoke(IParameterCastCollection pcc)
 		{
-			JSONRPCResponse jsonResponse;
 			object result;
 
 			try {
@@ -79,8 +78,7 @@ namespace Crestron.CRPC
 				throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, ex.ToString());
 			}
 
-			jsonResponse = new JSONRPCResponse(result, null, _jsonMethod.id);
-			return jsonResponse;
+			return new JSONRPCResponse(result, null, _jsonMethod.id);
 		}
 
 		private object[] GetOrderedParameterValues(Dictionary<string, object> paramDict)

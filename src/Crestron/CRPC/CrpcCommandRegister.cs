@@ -50,8 +50,7 @@ namespace Crestron.CRPC
 				try {
 					// A value that is not a boxed long, such as a string, throws on unboxing and
 					// is swallowed, leaving _maxPacket at 0 so the request fails as out-of-range.
-					long i = (long)o;
-					_maxPacket = (int)i;
+					_maxPacket = (int)(long)o;
 				} catch {}
 			}
 
@@ -98,8 +97,7 @@ namespace Crestron.CRPC
 				// overwrites an earlier one; each parameter set is copied into a new dictionary.
 				jsonResult.connections[i.Type] = new System.Collections.Generic.Dictionary<string, string>(i.ConnectionParameters);
 			}
-			JSONRPCResponse jsonResponse = new JSONRPCResponse(jsonResult, null, _jsonMethod.id);
-			return jsonResponse;
+			return new JSONRPCResponse(jsonResult, null, _jsonMethod.id);
 		}
 	}
 

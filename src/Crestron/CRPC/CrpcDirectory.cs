@@ -248,7 +248,7 @@ namespace Crestron.CRPC
 			var parent = GetProxy(parentName);
 			if (parent != null)
 			{
-				var res = parent.AddChild(name);
+				parent.AddChild(name);
 			}
 			else
 			{
@@ -314,7 +314,6 @@ namespace Crestron.CRPC
 			{
 				var eventHandlerType = eventInfo.EventHandlerType;
 				var method = eventHandlerType.GetMethod("Invoke");
-				var returnType = method.ReturnType;
 				var parameters = method.GetParameters();
 				if (parameters.Length == 2)
 				{

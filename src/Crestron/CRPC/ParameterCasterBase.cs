@@ -48,8 +48,7 @@ namespace Crestron.CRPC
 			// and -129 are rejected.
 			if (result >= SByte.MinValue * 1L && result <= SByte.MaxValue * 1L)
 			{
-				var val = (sbyte)result;
-				return val;
+				return (sbyte)result;
 			}
 			else
 				throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, string.Format("The parameter value for {0} is out of range", ParameterName));
@@ -74,8 +73,7 @@ namespace Crestron.CRPC
 			// negative value.
 			if (result >= Int16.MinValue * 1L && result <= Int16.MaxValue * 1L)
 			{
-				var val = (Int16)result;
-				return val;
+				return (Int16)result;
 			}
 			else
 				throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, string.Format("The parameter value for {0} is out of range", ParameterName));

@@ -26,8 +26,7 @@ namespace Crestron.CRPC
 			// A non-string value fails this cast, and DateTime.Parse uses the current culture and
 			// throws on text it cannot parse.
 			var s64 = (string)src;
-			var ts = DateTime.Parse(s64);
-			return ts;
+			return DateTime.Parse(s64);
 		}
 	}
 }

@@ -24,8 +24,7 @@ namespace Crestron.CRPC
             {
                 // In-range values are rounded to the nearest float, so 0.1 becomes about
                 // 0.100000001.
-                float val = (float)srcDouble;
-                return val;
+                return (float)srcDouble;
             }
 
             throw new CrpcJsonException(CrpcConstants.JsonRpc2Errors.INVALID_PARAMS, string.Format("The parameter value for {0} is out of range", ParameterName), null);
