@@ -106,22 +106,22 @@ namespace Crestron.CRPC
 
                 // For a generic handler type such as EventHandler<SomeArgs>, this yields SomeArgs;
                 // a non-generic handler type yields an empty array and so an empty definition.
-                var eventDelegateMethodInfo = ev.Value.EventHandlerType.GetGenericArguments();
-                List<object> eventDelegateMethodList        = new List<object>(eventDelegateMethodInfo.Length);
-                foreach(var handlerMember in eventDelegateMethodInfo )
+                var eventArgsTypes = ev.Value.EventHandlerType.GetGenericArguments();
+                List<object> definition        = new List<object>(eventArgsTypes.Length);
+                foreach(var eventArgsType in eventArgsTypes )
                 {
                     // Describes the args type through its public properties, giving each a name
                     // and a short type name in an entry of its own.
-                    var param = handlerMember.GetProperties();
-                    foreach(var paramMember in param)
+                    var argsProperties = eventArgsType.GetProperties();
+                    foreach(var argsProperty in argsProperties)
                     {
                         var eventParams = new Dictionary<string, object>(2);
-                        eventParams.Add("name", paramMember.Name);
-                        eventParams.Add("@type", paramMember.PropertyType.Name);
-                        eventDelegateMethodList.Add(eventParams);
+                        eventParams.Add("name", argsProperty.Name);
+                        eventParams.Add("@type", argsProperty.PropertyType.Name);
+                        definition.Add(eventParams);
                     }
                 }
-                eventMap.Add("definition", eventDelegateMethodList);
+                eventMap.Add("definition", definition);
 
                 eventList.Add(eventMap);
             }

@@ -56,11 +56,11 @@ namespace Crestron.CRPC
 				if (_targetObject.Properties.TryGetValue(_propertyName, out target)) {
 					if (target.CanRead) {
 						result = target.GetValue(_targetObject.Instance, null);
-						Dictionary<string, object> o = new Dictionary<string, object>(1);
+						Dictionary<string, object> wrapped = new Dictionary<string, object>(1);
 						// A single value is still wrapped, e.g. {"Volume": 42} for propName
 						// Volume, so the result has the same shape as the all-properties reply.
-						o[_propertyName] = result;
-						return new JSONRPCResponse(o, null, _jsonMethod.id);
+						wrapped[_propertyName] = result;
+						return new JSONRPCResponse(wrapped, null, _jsonMethod.id);
 					} else {
 						error = new JSONRPCError(CrpcConstants.JsonRpc2Errors.IMPL_SERVER_PROPERTY_NOT_AVAILABLE, string.Format("The requested property {0} cannot be read", _propertyName));
 					}

@@ -92,10 +92,10 @@ namespace Crestron.CRPC
 			client.Initialize(_name, CrpcConstants.CrpcServiceConstants.CRPC_VERSION, id, _maxPacket);
 			_crpcService.AddClient(client);
 			JSONRPCRegisterResult jsonResult = new JSONRPCRegisterResult(_crpcService.Version, _crpcService.Name, _crpcService.Id.ToString(), _crpcService.MaxPacketSize, "UTF-8", "JSON");
-			foreach (IServerTransportLayer i in _crpcService.ServerTransports) {
+			foreach (IServerTransportLayer transport in _crpcService.ServerTransports) {
 				// Connections are keyed by transport type, so a later transport of the same type
 				// overwrites an earlier one; each parameter set is copied into a new dictionary.
-				jsonResult.connections[i.Type] = new System.Collections.Generic.Dictionary<string, string>(i.ConnectionParameters);
+				jsonResult.connections[transport.Type] = new System.Collections.Generic.Dictionary<string, string>(transport.ConnectionParameters);
 			}
 			return new JSONRPCResponse(jsonResult, null, _jsonMethod.id);
 		}

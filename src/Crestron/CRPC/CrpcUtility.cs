@@ -40,19 +40,19 @@ namespace Crestron.CRPC
 
 		public static Dictionary<string, object> BuildGetObjectsDictionary(ICrpcObject objentry)
 		{
-			Dictionary<string, object> o = new Dictionary<string, object>(5);
-			o.Add("@category", objentry.Categories);
-			o["name"] = objentry.Instance.GetType().Name;
-			o["instanceName"] = objentry.Name;
-			o["interfaces"] = objentry.Interfaces;
-			o["uuid"] = objentry.Id;
-			return o;
+			Dictionary<string, object> description = new Dictionary<string, object>(5);
+			description.Add("@category", objentry.Categories);
+			description["name"] = objentry.Instance.GetType().Name;
+			description["instanceName"] = objentry.Name;
+			description["interfaces"] = objentry.Interfaces;
+			description["uuid"] = objentry.Id;
+			return description;
 		}
 
-		public static Type GetEventArgsType(EventInfo eventType)
+		public static Type GetEventArgsType(EventInfo eventInfo)
 		{
-			Type t1 = eventType.EventHandlerType;
-			MethodInfo mi = t1.GetMethod("Invoke");
+			Type handlerType = eventInfo.EventHandlerType;
+			MethodInfo mi = handlerType.GetMethod("Invoke");
 			ParameterInfo[] parameterInfoArray = mi.GetParameters();
 			// Index 1 is the second parameter of the delegate's Invoke signature, e.g. FooArgs for
 			// EventHandler<FooArgs>, so the delegate must take at least two parameters.

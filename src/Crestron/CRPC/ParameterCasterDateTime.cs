@@ -25,8 +25,8 @@ namespace Crestron.CRPC
 
 			// A non-string value fails this cast, and DateTime.Parse uses the current culture and
 			// throws on text it cannot parse.
-			var s64 = (string)src;
-			return DateTime.Parse(s64);
+			var dateText = (string)src;
+			return DateTime.Parse(dateText);
 		}
 	}
 }
