@@ -228,16 +228,16 @@ namespace Crestron.CRPC
         {
             // The lookup uses the runtime type of the args, not T. A derived args type therefore
             // finds only the subscriptions registered under that exact type.
-            Type t = e.GetType();
+            Type argsType = e.GetType();
 
-            CrpcService.Instance.WriteToLog(LogLevel.Trace, "RaiseEvent called with type: {0}", new object[] { t.ToString() });
+            CrpcService.Instance.WriteToLog(LogLevel.Trace, "RaiseEvent called with type: {0}", new object[] { argsType.ToString() });
 
             List<EventDataInfo> eventData = new List<EventDataInfo>();
 
             using (new XLock(_registeredEventsSync))
             {
                 List<CrpcEventInfo> eventList;
-                if (_registeredEvents.TryGetValue(t, out eventList))
+                if (_registeredEvents.TryGetValue(argsType, out eventList))
                 {
                     foreach(CrpcEventInfo cei in eventList)
                     {
@@ -339,8 +339,8 @@ namespace Crestron.CRPC
                     // Because the cache is static, an entry created by one instance is reused by
                     // all of them.
                     Type argsType = CrpcUtility.GetEventArgsType(ei);
-                    var me = typeof(EventForwarder).GetMethod("RaiseEvent");
-                    var raiseEvent = me.MakeGenericMethod(new Type[] { argsType });
+                    var raiseEventDefinition = typeof(EventForwarder).GetMethod("RaiseEvent");
+                    var raiseEvent = raiseEventDefinition.MakeGenericMethod(new Type[] { argsType });
                     retVal = Delegate.CreateDelegate(ei.EventHandlerType, new EventForwarder(this, ei), raiseEvent);
                     _eventDelegateMap[ei] = retVal;
                 }
@@ -400,9 +400,9 @@ namespace Crestron.CRPC
             }
             else
             {
-                List<EventInfo> paramList = new List<EventInfo>();
-                paramList.Add(ei);
-                _eventInstanceMap.Add(obj, paramList);
+                List<EventInfo> attachedEvents = new List<EventInfo>();
+                attachedEvents.Add(ei);
+                _eventInstanceMap.Add(obj, attachedEvents);
                 return false;
             }
         }

@@ -79,10 +79,10 @@ namespace Crestron.CRPC
 				var guid = Guid.NewGuid();
 
 				// init directory
-				var d = (CrpcDirectory)_directory;
+				var directory = (CrpcDirectory)_directory;
 				// The cast succeeds because the field is always assigned a CrpcDirectory in its
 				// initializer.
-				d.Initialize(name, CrpcConstants.CrpcServiceConstants.CRPC_VERSION, guid, CrpcConstants.CrpcServiceConstants.MAX_PACKET_SIZE);
+				directory.Initialize(name, CrpcConstants.CrpcServiceConstants.CRPC_VERSION, guid, CrpcConstants.CrpcServiceConstants.MAX_PACKET_SIZE);
 			}
 		}
 

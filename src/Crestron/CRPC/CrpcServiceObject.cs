@@ -35,17 +35,17 @@ namespace Crestron.CRPC
             var objectsRemoved = new List<Dictionary<string, object>>(0);
             var objectsAdded = new List<Dictionary<string, object>>(1);
 
-			Dictionary<string, object> temp = new Dictionary<string, object>(2);
+			Dictionary<string, object> changes = new Dictionary<string, object>(2);
 			
 			var addedObjEntryDic = CrpcUtility.BuildGetObjectsDictionary(objentry);
 			objectsAdded.Add(addedObjEntryDic);
 
             // Both keys are set even when a list is empty, so a receiver can read either key
             // without checking for it.
-            temp[CrpcConstants.CrpcServiceConstants.CRPC_EVENT_OBJECTS_ADDED] = objectsAdded;
-            temp[CrpcConstants.CrpcServiceConstants.CRPC_EVENT_OBJECTS_REMOVED] = objectsRemoved;
+            changes[CrpcConstants.CrpcServiceConstants.CRPC_EVENT_OBJECTS_ADDED] = objectsAdded;
+            changes[CrpcConstants.CrpcServiceConstants.CRPC_EVENT_OBJECTS_REMOVED] = objectsRemoved;
 
-            var eventArgs = new ObjectDirectoryChangedEventArgs(temp);
+            var eventArgs = new ObjectDirectoryChangedEventArgs(changes);
 
             OnRaiseObjectDirectoryChangedEvent(eventArgs);
         }
@@ -55,17 +55,17 @@ namespace Crestron.CRPC
             var objectsAdded = new List<Dictionary<string, object>>(0);
             var objectsRemoved = new List<Dictionary<string, object>>(1);
 
-			var temp = new Dictionary<string, object>(2);
+			var changes = new Dictionary<string, object>(2);
 
 			// The removed object is described in the same dictionary form that the added case
 			// uses.
 			var removedObjEntryDic = CrpcUtility.BuildGetObjectsDictionary(objentry);
 			objectsRemoved.Add(removedObjEntryDic);
 
-			temp[CrpcConstants.CrpcServiceConstants.CRPC_EVENT_OBJECTS_ADDED] = objectsAdded;
-			temp[CrpcConstants.CrpcServiceConstants.CRPC_EVENT_OBJECTS_REMOVED] = objectsRemoved;
+			changes[CrpcConstants.CrpcServiceConstants.CRPC_EVENT_OBJECTS_ADDED] = objectsAdded;
+			changes[CrpcConstants.CrpcServiceConstants.CRPC_EVENT_OBJECTS_REMOVED] = objectsRemoved;
 
-			var eventArgs = new ObjectDirectoryChangedEventArgs(temp);
+			var eventArgs = new ObjectDirectoryChangedEventArgs(changes);
 
 			OnRaiseObjectDirectoryChangedEvent(eventArgs);
         }
