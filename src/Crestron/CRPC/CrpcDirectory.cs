@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Reflection;
 using Crestron.CRPC.Common;
-using Crestron.CRPC.Reflection;
 
 namespace Crestron.CRPC
 {

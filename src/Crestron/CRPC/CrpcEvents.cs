@@ -9,7 +9,6 @@
  * transport, or by object name; the last also detaches the delegates from the object.
  */
 using Crestron.CRPC.Common;
-using Crestron.CRPC.Common.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Reflection;

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Crestron.CRPC.Common;
-using Crestron.CRPC.Common.Utilities;
 
 namespace Crestron.CRPC
 {

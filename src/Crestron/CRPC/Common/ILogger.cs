@@ -16,12 +16,3 @@ namespace Crestron.CRPC.Common
 		void WriteLine(LogLevel level, string message);
 	}
 }
-
-// Namespaces that CrpcEvents, ServerTransportLayer and CrpcDirectory import; nothing they use lives there.
-namespace Crestron.CRPC.Common.Utilities
-{
-}
-
-namespace Crestron.CRPC.Reflection
-{
-}
